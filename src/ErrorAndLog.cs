@@ -91,7 +91,7 @@ namespace O365Audit
                     // The element name embeds the entry time on a 12-hour clock, so "tt" (AM/PM)
                     // is what keeps morning and afternoon entries apart. Invariant culture keeps
                     // the name valid as an XML element name.
-                    string logMode = (logType == LogType.ERROR ? "Error_" : "Info_") + timeOfLog.ToString("MM_dd_yyyy_hh_mm_ss_tt", CultureInfo.InvariantCulture);
+                    string logMode = (logType == LogType.Error ? "Error_" : "Info_") + timeOfLog.ToString("MM_dd_yyyy_hh_mm_ss_tt", CultureInfo.InvariantCulture);
                     XmlNode ExceptionNode = xmlDocument.CreateElement(logMode);
                     rootNode.AppendChild(ExceptionNode);
 
@@ -107,11 +107,11 @@ namespace O365Audit
 
                     XmlNode ErrorOrMsgNode = xmlDocument.CreateElement("ErrorOrMsg");
                     XmlAttribute Attribute = xmlDocument.CreateAttribute("Type");
-                    Attribute.Value = logType == LogType.ERROR ? "Error" : "Info";
+                    Attribute.Value = logType == LogType.Error ? "Error" : "Info";
                     ErrorOrMsgNode.InnerText = errorString;
                     ErrorOrMsgNode.Attributes.Append(Attribute);
                     ExceptionNode.AppendChild(ErrorOrMsgNode);
-                    if (logType == LogType.ERROR)
+                    if (logType == LogType.Error)
                     {
                         XmlNode StackTraceNode = xmlDocument.CreateElement("StackTrace");
                         // The stack trace is HTML-encoded here and then escaped again by the XML

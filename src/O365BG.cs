@@ -8,12 +8,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Text.RegularExpressions;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
-using O365Audit.Business.OneDrive;
-using O365Audit.Business.Skype;
-using O365Audit.Business.AzureAD;
-using O365Audit.Business.Teams;
-using O365Audit.Business.Common;
-using O365Audit.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Threading;
@@ -540,7 +534,7 @@ namespace O365Audit
                             if (domainInfo != null && e.AuditDataJSONCollection.Count > 0)
                             {                              
 
-                                bool blResult = sqlUtility.AddDataToXMLFile(new AuditFinishData
+                                sqlUtility.AddDataToXMLFile(new AuditFinishData
                                 {
                                     SourceDomainInfo = domainInfo,
                                     AuditData = e.AuditDataJSONCollection
@@ -959,7 +953,7 @@ namespace O365Audit
             // Without both a client ID and a secret key, the count is not fetched and not stored.
             if (!string.IsNullOrEmpty(sourceDomainInfo.ClientID) && !string.IsNullOrEmpty(sourceDomainInfo.SecretKey))
             {
-                int nTotalLicensedUsers = Helpers.LicenseHelper.GetLicensedUserCountModernAuth(
+                int nTotalLicensedUsers = LicenseHelper.GetLicensedUserCountModernAuth(
                     sourceDomainInfo.ClientID,
                     sourceDomainInfo.SecretKey,
                     sourceDomainInfo.Modern_DomainName,

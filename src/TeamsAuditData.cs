@@ -324,7 +324,7 @@ namespace O365Audit
             set;
         }
 
-        public int Role
+        public MemberRole Role
         {
             get;
             set;

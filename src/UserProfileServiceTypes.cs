@@ -173,3 +173,31 @@ public delegate void UpdateMembershipPrivacyCompletedEventHandler(object sender,
 
 [GeneratedCode("wsdl", "4.6.81.0")]
 public delegate void UpdatePinnedLinkCompletedEventHandler(object sender, AsyncCompletedEventArgs e);
+
+// Event data of the generated completion delegates above; nothing raises them.
+public class AddColleagueCompletedEventArgs : System.EventArgs { }
+public class AddColleagueWithoutEmailNotificationCompletedEventArgs : System.EventArgs { }
+public class AddLinkCompletedEventArgs : System.EventArgs { }
+public class AddMembershipCompletedEventArgs : System.EventArgs { }
+public class AddPinnedLinkCompletedEventArgs : System.EventArgs { }
+public class CreateUserProfileByAccountNameCompletedEventArgs : System.EventArgs { }
+public class GetCommonColleaguesCompletedEventArgs : System.EventArgs { }
+public class GetCommonManagerCompletedEventArgs : System.EventArgs { }
+public class GetCommonMembershipsCompletedEventArgs : System.EventArgs { }
+public class GetInCommonCompletedEventArgs : System.EventArgs { }
+public class GetLeadersCompletedEventArgs : System.EventArgs { }
+public class GetProfileSchemaCompletedEventArgs : System.EventArgs { }
+public class GetProfileSchemaNameByAccountNameCompletedEventArgs : System.EventArgs { }
+public class GetProfileSchemaNamesCompletedEventArgs : System.EventArgs { }
+public class GetPropertyChoiceListCompletedEventArgs : System.EventArgs { }
+public class GetUserColleaguesCompletedEventArgs : System.EventArgs { }
+public class GetUserLinksCompletedEventArgs : System.EventArgs { }
+public class GetUserMembershipsCompletedEventArgs : System.EventArgs { }
+public class GetUserOrganizationsCompletedEventArgs : System.EventArgs { }
+public class GetUserPinnedLinksCompletedEventArgs : System.EventArgs { }
+public class GetUserProfileByGuidCompletedEventArgs : System.EventArgs { }
+public class GetUserProfileByIndexCompletedEventArgs : System.EventArgs { }
+public class GetUserProfileByNameCompletedEventArgs : System.EventArgs { }
+public class GetUserProfileCountCompletedEventArgs : System.EventArgs { }
+public class GetUserProfileSchemaCompletedEventArgs : System.EventArgs { }
+public class GetUserPropertyByAccountNameCompletedEventArgs : System.EventArgs { }
