@@ -876,13 +876,13 @@ namespace O365Audit
                     // The database folder sits next to the running executable, under ProcessedDb,
                     // and is created if it is missing.
                     string strDBFilePath = System.Windows.Forms.Application.ExecutablePath;
-                    int nInd = strDBFilePath.LastIndexOf('\\');
+                    int nInd = strDBFilePath.LastIndexOf(Path.DirectorySeparatorChar);
                     strDBFilePath = strDBFilePath.Substring(0, nInd);
-                    if (strDBFilePath[strDBFilePath.Length - 1] != '\\')
+                    if (strDBFilePath[strDBFilePath.Length - 1] != Path.DirectorySeparatorChar)
                     {
-                        strDBFilePath += '\\';
+                        strDBFilePath += Path.DirectorySeparatorChar;
                     }
-                    strDBFilePath += "ProcessedDb\\";
+                    strDBFilePath += "ProcessedDb" + Path.DirectorySeparatorChar;
 
                     if (!System.IO.Directory.Exists(strDBFilePath))
                     {

@@ -25,7 +25,7 @@ namespace O365Audit
         }
         public ErrorAndLog(DateTime logTime, bool logErrors)
         {
-            DefaultLoggerPath = String.Concat(Environment.ExpandEnvironmentVariables("%programdata%").TrimEnd('\\'), @"\LepideAuditSuite\ErrorLog\O365\");
+            DefaultLoggerPath = Path.Combine(Environment.ExpandEnvironmentVariables("%programdata%"), "LepideAuditSuite", "ErrorLog", "O365") + Path.DirectorySeparatorChar;
             if (!Directory.Exists(DefaultLoggerPath))
             {
                 Directory.CreateDirectory(DefaultLoggerPath);
@@ -138,7 +138,7 @@ namespace O365Audit
                 string execPath = Common.ExecutionPath;
                 // The trailing backslash makes GetParent return the execution directory itself, so
                 // .Parent goes one level up. The per-domain folder sits there.
-                string strPath = Directory.GetParent((execPath.EndsWith("\\") ? execPath : execPath+"\\")).Parent.FullName+"\\"+Common.AlterUrlToFileName(strDomain) + "(Office 365)" + "\\ErrorLogs";
+                string strPath = Directory.GetParent((execPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? execPath : execPath+Path.DirectorySeparatorChar)).Parent.FullName+Path.DirectorySeparatorChar+Common.AlterUrlToFileName(strDomain) + "(Office 365)" + Path.DirectorySeparatorChar + "ErrorLogs";
                 // Nothing is written unless the domain's ErrorLogs folder already exists; it is
                 // never created here.
                 if (Directory.Exists(strPath))
@@ -150,7 +150,7 @@ namespace O365Audit
                         if (File.Exists(txtFileName) && GetFileSizeInMB(txtFileName) > 2)
                             File.Delete(txtFileName);
                     }
-                    strPath += "\\ActivityLogs.txt";
+                    strPath += Path.DirectorySeparatorChar + "ActivityLogs.txt";
                     string strData = "-------------------------------Error------------------------\n";
                     strData += strLog; strData += "\n-----------------------------Error-----------------------------\n\n";
                     File.AppendAllText(strPath, strData);

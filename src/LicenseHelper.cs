@@ -37,11 +37,11 @@ namespace O365Audit
         {
             try
             {
-                string errorDirectory = ExecutionPath + "\\License Error";
+                string errorDirectory = ExecutionPath + Path.DirectorySeparatorChar + "License Error";
                 if (!System.IO.Directory.Exists(errorDirectory))
                     System.IO.Directory.CreateDirectory(errorDirectory);
 
-                System.IO.File.AppendAllText(errorDirectory + "\\ErrorLogs.txt", DateTime.Now.ToString() + "    " + Errors + System.Environment.NewLine);
+                System.IO.File.AppendAllText(errorDirectory + Path.DirectorySeparatorChar + "ErrorLogs.txt", DateTime.Now.ToString() + "    " + Errors + System.Environment.NewLine);
 
                 // The size check runs after the append, so the entry just written is lost along
                 // with the file once the file passes the cap.
@@ -105,10 +105,10 @@ namespace O365Audit
                 string executingDirectoryPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 // Works in a per-tenant folder named "<domain>(Office 365)" next to the assembly;
                 // the same folder also holds the license error log.
-                executingDirectoryPath = executingDirectoryPath + "\\" + strModernDomainName + "(Office 365)";
+                executingDirectoryPath = executingDirectoryPath + Path.DirectorySeparatorChar + strModernDomainName + "(Office 365)";
                 if (!System.IO.Directory.Exists(executingDirectoryPath))
                     System.IO.Directory.CreateDirectory(executingDirectoryPath);
-                string fileName = executingDirectoryPath + "\\OffLicenseCount11.txt";
+                string fileName = executingDirectoryPath + Path.DirectorySeparatorChar + "OffLicenseCount11.txt";
 
                 StringBuilder bodyPartForCommand = new StringBuilder("$Body = @{\r\n'tenant' =" + QuotePowerShell(strModernDomainName) + "\r\n", 5);
                 bodyPartForCommand.Append("'client_id' = " + QuotePowerShell(strClientId) + "\r\n");

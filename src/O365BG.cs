@@ -269,14 +269,14 @@ namespace O365Audit
                                 // GetParent on a path with a trailing backslash returns that
                                 // folder itself, and .Parent goes one level up. For example,
                                 // C:\App\bin\ gives C:\App, then C:\App\<domain>(Office 365).
-                                string OnlineDomain = (Directory.GetParent(CurDir.EndsWith("\\") ? CurDir : CurDir + "\\").Parent).FullName
-                                    + "\\" + Common.AlterUrlToFileName(strDomain) + "(Office 365)";
+                                string OnlineDomain = (Directory.GetParent(CurDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? CurDir : CurDir + Path.DirectorySeparatorChar).Parent).FullName
+                                    + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(Office 365)";
 
                                 if (Directory.Exists(OnlineDomain))
                                 {
                                     // A domain without its "<domain>(Office 365).dat" file in the
                                     // tenant folder is silently left out of this pass.
-                                    if (File.Exists(OnlineDomain + "\\" + Common.AlterUrlToFileName(strDomain) + "(Office 365).dat"))
+                                    if (File.Exists(OnlineDomain + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(Office 365).dat"))
                                     {
                                         // CMT is taken before the flags are cleared, so the
                                         // HasFlag checks below read the configured components, not
@@ -516,8 +516,8 @@ namespace O365Audit
                             string CurDir = Common.ExecutionPath;
                             // Uses the same tenant folder rule as QueueTenants, plus the
                             // DT_INST_FAILD subfolder. Both file workers scan this folder.
-                            string BasePath = (Directory.GetParent(CurDir.EndsWith("\\") ? CurDir : CurDir + "\\").Parent).FullName
-                                   + "\\" + Common.AlterUrlToFileName(domainInfo.DomainName) + "(Office 365)\\DT_INST_FAILD";
+                            string BasePath = (Directory.GetParent(CurDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? CurDir : CurDir + Path.DirectorySeparatorChar).Parent).FullName
+                                   + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(domainInfo.DomainName) + "(Office 365)" + Path.DirectorySeparatorChar + "DT_INST_FAILD";
 
                             if (!Directory.Exists(BasePath))
                             {
@@ -527,7 +527,7 @@ namespace O365Audit
                             // The name follows the yyyy_MM_dd_HH_mm_ss_ffff time pattern plus
                             // ".dat", which keeps names distinct down to a ten-thousandth of a
                             // second.
-                            domainInfo.BackupDumpFileBaseName = BasePath + "\\" + CurrentDateTimeFileName + ".dat";
+                            domainInfo.BackupDumpFileBaseName = BasePath + Path.DirectorySeparatorChar + CurrentDateTimeFileName + ".dat";
                             
                             bool bl = File.Exists(domainInfo.BackupDumpFileBaseName);
 
@@ -595,7 +595,7 @@ namespace O365Audit
                 string strFlPath = @"C:\O365ErrorLogs";
                 if (Directory.Exists(strFlPath))
                 {
-                    strFlPath += "\\ActivityLogs.txt";
+                    strFlPath += Path.DirectorySeparatorChar + "ActivityLogs.txt";
                     string strAppendText = "-------------------------------Error------------------------\n";
                     strAppendText += strLog;
                     strAppendText += "\n-----------------------------Error-----------------------------\n\n";
@@ -682,11 +682,11 @@ namespace O365Audit
                                                     FileInfo fl = new FileInfo(strFilePath);
                                                     if (fl.Length > 0)
                                                     {
-                                                        if (!Directory.Exists(fl.DirectoryName + "\\SqlFailed"))
+                                                        if (!Directory.Exists(fl.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed"))
                                                         {
-                                                            Directory.CreateDirectory(fl.DirectoryName + "\\SqlFailed");
+                                                            Directory.CreateDirectory(fl.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed");
                                                         }
-                                                        File.Move(strFilePath, fl.DirectoryName + "\\SqlFailed\\" + fl.Name);
+                                                        File.Move(strFilePath, fl.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fl.Name);
                                                     }
                                                     else
                                                     {
@@ -778,17 +778,17 @@ namespace O365Audit
                     {
                         // The trailing backslash is trimmed and then added back, so the
                         // GetParent/.Parent rule gives the same folder as in QueueTenants.
-                        string CurDir = Common.ExecutionPath.TrimEnd('\\');
-                        string strBaseDir = (Directory.GetParent(CurDir.EndsWith("\\") ? CurDir : CurDir + "\\").Parent).FullName + "\\" + Common.AlterUrlToFileName(strDomain) + "(Office 365)\\DT_INST_FAILD\\";
+                        string CurDir = Common.ExecutionPath.TrimEnd(Path.DirectorySeparatorChar);
+                        string strBaseDir = (Directory.GetParent(CurDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? CurDir : CurDir + Path.DirectorySeparatorChar).Parent).FullName + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(Office 365)" + Path.DirectorySeparatorChar + "DT_INST_FAILD" + Path.DirectorySeparatorChar;
                         if (Directory.Exists(strBaseDir))
                         {
-                            if (!Directory.Exists(strBaseDir + "\\SqlFailed"))
-                                Directory.CreateDirectory(strBaseDir + "\\SqlFailed");
+                            if (!Directory.Exists(strBaseDir + Path.DirectorySeparatorChar + "SqlFailed"))
+                                Directory.CreateDirectory(strBaseDir + Path.DirectorySeparatorChar + "SqlFailed");
                             string[] fileEntries = Directory.GetFiles(strBaseDir, "*.dat");
                             foreach (string strFile in fileEntries)
                             {
                                 FileInfo fl = new FileInfo(strFile);
-                                File.Move(strFile, strBaseDir + "\\SqlFailed\\" + fl.Name);
+                                File.Move(strFile, strBaseDir + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fl.Name);
                             }
                         }
                     }
@@ -808,10 +808,10 @@ namespace O365Audit
                             try
                             {
                                
-                                string CurDir = Common.ExecutionPath.TrimEnd('\\');
+                                string CurDir = Common.ExecutionPath.TrimEnd(Path.DirectorySeparatorChar);
                                 // Only files in the SqlFailed subfolder are retried in this loop,
                                 // every 10 seconds per domain.
-                                string strBaseDir = (Directory.GetParent(CurDir.EndsWith("\\") ? CurDir : CurDir + "\\").Parent).FullName + "\\" + Common.AlterUrlToFileName(strDomain) + "(Office 365)\\DT_INST_FAILD\\SqlFailed";
+                                string strBaseDir = (Directory.GetParent(CurDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? CurDir : CurDir + Path.DirectorySeparatorChar).Parent).FullName + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(Office 365)" + Path.DirectorySeparatorChar + "DT_INST_FAILD" + Path.DirectorySeparatorChar + "SqlFailed";
                                 if (Directory.Exists(strBaseDir))
                                 {
                                     string[] fileEntries = Directory.GetFiles(strBaseDir, "*.dat");

@@ -254,7 +254,7 @@ namespace O365Audit
             System.Reflection.Assembly entryAssem = System.Reflection.Assembly.GetEntryAssembly();
             string filePath = Path.GetDirectoryName(entryAssem.Location);
 
-            string MC_File = filePath + "\\" + "LCILPEL.txt";
+            string MC_File = filePath + Path.DirectorySeparatorChar + "LCILPEL.txt";
             double doubLPC = 0;
 
             string strMac = "";
@@ -285,7 +285,7 @@ namespace O365Audit
                 }
             }
 
-            string expiryFile = filePath + "\\" + "MSCilpel.txt";
+            string expiryFile = filePath + Path.DirectorySeparatorChar + "MSCilpel.txt";
             double doubExpiry = 0;
 
             if (File.Exists(expiryFile))
@@ -351,13 +351,13 @@ namespace O365Audit
                     // The same value that was decrypted from LCILPEL.txt is re-encrypted and
                     // stored as the cached expiry number.
                     string strmac = Common.EncryptStringNew(strMac);
-                    string DirLocation = filePath + "\\Temp";
+                    string DirLocation = filePath + Path.DirectorySeparatorChar + "Temp";
                     if (!Directory.Exists(DirLocation))
                         Directory.CreateDirectory(DirLocation);
                     try
                     {
-                        string expiryTempFile = filePath + "\\Temp\\MSCilpel.txt";
-                        string expiryFilepath = filePath + "\\MSCilpel.txt";
+                        string expiryTempFile = filePath + Path.DirectorySeparatorChar + "Temp" + Path.DirectorySeparatorChar + "MSCilpel.txt";
+                        string expiryFilepath = filePath + Path.DirectorySeparatorChar + "MSCilpel.txt";
                         // The file is written to Temp first and then copied without overwriting.
                         // If MSCilpel.txt already exists, the copy throws and the catch removes
                         // the temp file.
@@ -369,9 +369,9 @@ namespace O365Audit
                     catch
                     {
 
-                        if (File.Exists(filePath + "\\Temp\\MSCilpel.txt"))
+                        if (File.Exists(filePath + Path.DirectorySeparatorChar + "Temp" + Path.DirectorySeparatorChar + "MSCilpel.txt"))
                         {
-                            File.Delete(filePath + "\\Temp\\MSCilpel.txt");
+                            File.Delete(filePath + Path.DirectorySeparatorChar + "Temp" + Path.DirectorySeparatorChar + "MSCilpel.txt");
                         }
                     }
 
@@ -425,14 +425,14 @@ namespace O365Audit
                         else
                         {
                             string strmac = Common.EncryptStringNew(strMac);
-                            string DirLocation = filePath + "\\Temp";
+                            string DirLocation = filePath + Path.DirectorySeparatorChar + "Temp";
                             if (!Directory.Exists(DirLocation))
                                 Directory.CreateDirectory(DirLocation);
                             try
                             {
 
-                                string expiryTempFile = filePath + "\\Temp\\MSCilpel.txt";
-                                string expiryFilepath = filePath + "\\MSCilpel.txt";
+                                string expiryTempFile = filePath + Path.DirectorySeparatorChar + "Temp" + Path.DirectorySeparatorChar + "MSCilpel.txt";
+                                string expiryFilepath = filePath + Path.DirectorySeparatorChar + "MSCilpel.txt";
                                 File.WriteAllText(expiryTempFile, strmac, Encoding.Unicode);
                                 File.Copy(expiryTempFile, expiryFilepath, false);
                                 File.Delete(expiryTempFile);
@@ -443,9 +443,9 @@ namespace O365Audit
                             catch
                             {
 
-                                if (File.Exists(filePath + "\\Temp\\MSCilpel.txt"))
+                                if (File.Exists(filePath + Path.DirectorySeparatorChar + "Temp" + Path.DirectorySeparatorChar + "MSCilpel.txt"))
                                 {
-                                    File.Delete(filePath + "\\Temp\\MSCilpel.txt");
+                                    File.Delete(filePath + Path.DirectorySeparatorChar + "Temp" + Path.DirectorySeparatorChar + "MSCilpel.txt");
                                 }
                             }
                         }

@@ -4564,13 +4564,13 @@ namespace O365Audit
                 FileInfo fInfo = new FileInfo(backupDumpFilePath);
                 if (!fInfo.DirectoryName.EndsWith("SqlFailed", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (!Directory.Exists(fInfo.DirectoryName + "\\SqlFailed"))
+                    if (!Directory.Exists(fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed"))
                     {
-                        Directory.CreateDirectory(fInfo.DirectoryName + "\\SqlFailed");
+                        Directory.CreateDirectory(fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed");
                     }
                     // File.Move throws if a file of that name already exists in SqlFailed. That
                     // exception leaves this catch before the logging below runs.
-                    File.Move(backupDumpFilePath, fInfo.DirectoryName + "\\SqlFailed\\" + fInfo.Name);
+                    File.Move(backupDumpFilePath, fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fInfo.Name);
                 }
                 errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);
                 errorAndLog.WriteErrorLogs(sourceDomainInfo.DomainName, "Exception caught while Writing data to SQL, Exception1 : " + ex.ToString());
