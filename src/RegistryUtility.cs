@@ -660,6 +660,8 @@ namespace O365Audit
                     var subKeyList = subKey.GetValueNames();
                     var now = DateTime.Now;
 
+                    // The times below are written through this open key: under Mono, closing a
+                    // second handle to the same key, as SetLastCleanUpTime does, closes this one.
                     // Last Clean Up
                     if (subKeyList.Contains("DelRecDate"))
                     {
@@ -668,14 +670,14 @@ namespace O365Audit
                         {
                             // If DelRecDate is empty, the current time is stored and reported, so
                             // cleanup waits a full interval.
-                            SetLastCleanUpTime(sourceDomain.DomainName, now.ToString(), errorAndLog);
+                            subKey.SetValue("DelRecDate", now.ToString());
                         }
                         else
                             DateTime.TryParse(recCleanup, CultureInfo.InvariantCulture, DateTimeStyles.None, out now);
                     }
                     else
                     {
-                        SetLastCleanUpTime(sourceDomain.DomainName, now.ToString(), errorAndLog);
+                        subKey.SetValue("DelRecDate", now.ToString());
                         now = now.AddDays(-1);
                     }
                     sourceDomain.LastOldRecordsCleanupTime = now;
@@ -688,7 +690,7 @@ namespace O365Audit
                         var userUpdateTime = subKey.GetValue("UserUpdateTime").ToString();
                         if (string.IsNullOrEmpty(userUpdateTime))
                         {
-                            SetUserUpdateTime(sourceDomain.DomainName, now2.ToString(), errorAndLog);
+                            subKey.SetValue("UserUpdateTime", now2.ToString());
                         }
                         else
                             DateTime.TryParse(userUpdateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out now2);
