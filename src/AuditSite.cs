@@ -269,10 +269,10 @@ namespace O365Audit
                     }
                 }
 
-                // The final event carries no records and default flags, which marks the end of
-                // this run for the host.
+                // The final event carries no records, Success true and IsPartial false, which marks
+                // the end of this run for the host, so it moves the audit window.
                 m_sourceDomainInfo.DataIsPartial = false;
-                AuditComplete(m_sourceDomainInfo, objAuditFinishdEventArgs);
+                PostCollectedData(new List<string>(), false);
 
                 GC.Collect();
             }

@@ -959,7 +959,7 @@ namespace O365Audit
                     sourceDomainInfo.Modern_DomainName,
                     m_errorAndLog);
                 RegistryUtility.SetUserCount(sourceDomainInfo.DomainName, nTotalLicensedUsers.ToString(), m_errorAndLog);
-                RegistryUtility.SetUserUpdateTime(sourceDomainInfo.DomainName, m_dtLastLicenseCheckedTime.ToString(), m_errorAndLog);
+                RegistryUtility.SetUserUpdateTime(sourceDomainInfo.DomainName, sourceDomainInfo.LicensedUsersCheckTime.ToString(), m_errorAndLog);
             }
             GC.Collect();
         }

@@ -62,8 +62,8 @@ namespace O365Audit.Tests
             Assert.Equal(new[] { "8", "15", "6", "4", "23", "25" }, RecordTypes(batches));
             Assert.Equal(2, batches[0].AuditDataJSONCollection.Count);
             AuditFinishEventArgs final = events.Last();
-            Assert.False(final.IsPartial);
-            Assert.Null(final.AuditDataJSONCollection);
+            Assert.True(final.Success && !final.IsPartial);
+            Assert.Empty(final.AuditDataJSONCollection);
             foreach (string strValue in new[] { "AG_COMM_AD", "AG_COMM_OD", "AG_COMM_SKYPE", "AG_COMM_TEAMS" })
             {
                 Assert.StartsWith("Connection successful on : ", (string)m_tenant.Read("AG_COMM", strValue));
@@ -75,7 +75,7 @@ namespace O365Audit.Tests
         [Fact]
         public void RecordsOfUserType3Or4NeverReachABatch()
         {
-            var records = Audit().Where(e => e.AuditDataJSONCollection != null).SelectMany(e => e.AuditDataJSONCollection).Select(JObject.Parse).ToList();
+            var records = Audit().SelectMany(e => e.AuditDataJSONCollection).Select(JObject.Parse).ToList();
             Assert.Equal(9, records.Count);
             Assert.DoesNotContain(records, r => (string)r["UserType"] == "3" || (string)r["UserType"] == "4");
         }
@@ -84,7 +84,7 @@ namespace O365Audit.Tests
         public void AComponentLeftOutGetsNoBatch()
         {
             var events = Audit(info => info.ComponentsToAudit = ComponentToAudit.AzureAD | ComponentToAudit.Teams);
-            Assert.Equal(new[] { "8", "15", "25" }, RecordTypes(events.Where(e => e.AuditDataJSONCollection != null)));
+            Assert.Equal(new[] { "8", "15", "25" }, RecordTypes(events.Where(e => e.IsPartial)));
             Assert.Null(m_tenant.Read("AG_COMM", "AG_COMM_OD"));
         }
 
@@ -107,7 +107,7 @@ namespace O365Audit.Tests
                 File.WriteAllText(Path.Combine(strFolder, "extra-" + n + ".json"), "[{\"Id\": \"" + Guid.NewGuid() + "\", \"RecordType\": 9, \"UserType\": 0, \"Operation\": \"UserLoginFailed\", \"Workload\": \"AzureActiveDirectory\"}]");
             }
             var events = Audit(info => info.ComponentsToAudit = ComponentToAudit.AzureAD);
-            Assert.Equal(5, events.Single(e => e.AuditDataJSONCollection != null && e.AuditDataJSONCollection.Any(r => r.Contains("UserLoginFailed"))).AuditDataJSONCollection.Count);
+            Assert.Equal(5, events.Single(e => e.AuditDataJSONCollection.Any(r => r.Contains("UserLoginFailed"))).AuditDataJSONCollection.Count);
         }
     }
 }

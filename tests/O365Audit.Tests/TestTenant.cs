@@ -27,7 +27,7 @@ namespace O365Audit.Tests
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(KeyPath + (strSubKey == null ? "" : "\\" + strSubKey)))
             {
-                return key.GetValue(strValue);
+                return key?.GetValue(strValue);
             }
         }
 
