@@ -1,6 +1,7 @@
 // Stand-in for System.Management.Automation (PowerShell), which can't run on this host. It keeps
 // the members that LicenseHelper calls; Invoke runs nothing, records one error that says so and
-// returns no objects.
+// names the commands it was asked to run (a script only by its length, as it may hold secrets),
+// and returns no objects.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -36,7 +37,7 @@ namespace System.Management.Automation
 
         public PowerShell AddScript(string script)
         {
-            m_strAsked.Add(script);
+            m_strAsked.Add("a script of " + script.Split('\n').Length + " lines");
             return this;
         }
 
