@@ -6,7 +6,7 @@ type (Audit.AzureActiveDirectory, Audit.SharePoint, Audit.General), each file in
 blob, a JSON array of records. The listing pages its blobs with a NextPageUri header; a request
 without a bearer token from the sign-in stand-in for the tenant in the path gets 401.
 
-    python3 o365_api.py --port 8443 --records records --cert cert/localhost.pem --key cert/localhost.key
+    python3 o365_api.py --port 8443 --records records
 """
 import argparse
 import base64
@@ -91,8 +91,8 @@ def main():
     parser.add_argument('--port', type=int, default=8443)
     parser.add_argument('--records', default=os.path.join(here, 'records'))
     parser.add_argument('--page-size', type=int, default=2)
-    parser.add_argument('--cert', default=os.path.join(here, 'cert', 'localhost.pem'))
-    parser.add_argument('--key', default=os.path.join(here, 'cert', 'localhost.key'))
+    parser.add_argument('--cert', default='/usr/local/share/o365-api-stand-in/localhost.pem')
+    parser.add_argument('--key', default='/usr/local/share/o365-api-stand-in/localhost.key')
     args = parser.parse_args()
     server = http.server.ThreadingHTTPServer(('127.0.0.1', args.port), Handler)
     server.records, server.page_size = args.records, args.page_size
