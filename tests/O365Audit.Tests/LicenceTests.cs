@@ -13,7 +13,7 @@ namespace O365Audit.Tests
     /// </summary>
     public class LicenceTests : IDisposable
     {
-        private static readonly string m_strLicenceKey = (Environment.Is64BitOperatingSystem ? "SOFTWARE\\Wow6432Node" : "Software") + "\\SysazoAuditor Suite\\SysazoAuditor Suite\\LCILPEL";
+        internal static readonly string m_strLicenceKey = (Environment.Is64BitOperatingSystem ? "SOFTWARE\\Wow6432Node" : "Software") + "\\SysazoAuditor Suite\\SysazoAuditor Suite\\LCILPEL";
         private static readonly string[] m_strErrNames = { "Azure Active Directory_Err", "Skype For Business_Err", "OneDrive_Err", "MS Teams_Err" };
         private readonly ErrorAndLog m_log = new ErrorAndLog(DateTime.Now, false);
 

@@ -45,7 +45,6 @@ namespace O365Audit.Tests
         [Fact]
         public void TheProgramStartsQueuesNothingUnlicensedMovesOldDumpsAndCountsUsers()
         {
-            string strLicenceKey = (Environment.Is64BitOperatingSystem ? "SOFTWARE\\Wow6432Node" : "Software") + "\\SysazoAuditor Suite\\SysazoAuditor Suite\\LCILPEL";
             string strData = Path.Combine(Path.GetTempPath(), "o365run" + Guid.NewGuid().ToString("N"));
             using (var tenant = new TestTenant())
             {
@@ -53,7 +52,7 @@ namespace O365Audit.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(strDump));
                 File.WriteAllText(strDump, "[" + SqlUtilityTests.Record("OneDrive", "FileUploaded") + "]");
                 string strMoved = Path.Combine(tenant.Folder, "DT_INST_FAILD", "SqlFailed", Path.GetFileName(strDump));
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(strLicenceKey))
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(LicenceTests.m_strLicenceKey))
                 {
                     key.SetValue("Azure Active Directory_Err", Common.EncryptStringNew("No license found"));
                 }
@@ -82,7 +81,7 @@ namespace O365Audit.Tests
                     {
                         program.Kill();
                     }
-                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(strLicenceKey))
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(LicenceTests.m_strLicenceKey))
                     {
                         key.DeleteValue("Azure Active Directory_Err", false);
                     }
