@@ -14,7 +14,8 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
 
         public AuthenticationContext(string authority, bool validateAuthority)
         {
-            m_strTenant = authority.TrimEnd('/').Substring(authority.TrimEnd('/').LastIndexOf('/') + 1);
+            string strAuthority = authority.TrimEnd('/');
+            m_strTenant = strAuthority.Substring(strAuthority.LastIndexOf('/') + 1);
         }
 
         public Task<AuthenticationResult> AcquireTokenAsync(string resource, ClientCredential clientCredential)
