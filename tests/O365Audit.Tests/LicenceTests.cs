@@ -13,11 +13,11 @@ namespace O365Audit.Tests
     /// </summary>
     public class LicenceTests : IDisposable
     {
-        internal static readonly string m_strLicenceKey = (Environment.Is64BitOperatingSystem ? "SOFTWARE\\Wow6432Node" : "Software") + "\\SysazoAuditor Suite\\SysazoAuditor Suite\\LCILPEL";
+        private static readonly string m_strLicenceKey = (Environment.Is64BitOperatingSystem ? "SOFTWARE\\Wow6432Node" : "Software") + "\\SysazoAuditor Suite\\SysazoAuditor Suite\\LCILPEL";
         private static readonly string[] m_strErrNames = { "Azure Active Directory_Err", "Skype For Business_Err", "OneDrive_Err", "MS Teams_Err" };
         private readonly ErrorAndLog m_log = new ErrorAndLog(DateTime.Now, false);
 
-        private static void WriteRefusal(string strName, string strText)
+        internal static void WriteRefusal(string strName, string strText)
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(m_strLicenceKey))
             {
@@ -26,6 +26,11 @@ namespace O365Audit.Tests
         }
 
         public void Dispose()
+        {
+            ClearRefusals();
+        }
+
+        internal static void ClearRefusals()
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(m_strLicenceKey))
             {
@@ -45,7 +50,7 @@ namespace O365Audit.Tests
         [Fact]
         public void WithNoLicenceDataNoComponentIsLicensedAndNoSettingsAreRead()
         {
-            Dispose();
+            ClearRefusals();
             Assert.Empty(Reasons());
             using (var tenant = new TestTenant())
             {

@@ -6,11 +6,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Xunit.Abstractions;
-using Xunit.Sdk;
 
 [assembly: TestCollectionOrderer("O365Audit.Tests.ProgramTestsLast", "O365Audit.Tests")]
 
@@ -52,10 +50,7 @@ namespace O365Audit.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(strDump));
                 File.WriteAllText(strDump, "[" + SqlUtilityTests.Record("OneDrive", "FileUploaded") + "]");
                 string strMoved = Path.Combine(tenant.Folder, "DT_INST_FAILD", "SqlFailed", Path.GetFileName(strDump));
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(LicenceTests.m_strLicenceKey))
-                {
-                    key.SetValue("Azure Active Directory_Err", Common.EncryptStringNew("No license found"));
-                }
+                LicenceTests.WriteRefusal("Azure Active Directory_Err", "No license found");
                 var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Common.ExecutionPath, "O365Audit.exe") + "\"") { UseShellExecute = false };
                 start.EnvironmentVariables["programdata"] = strData;
                 Process program = Process.Start(start);
@@ -81,10 +76,7 @@ namespace O365Audit.Tests
                     {
                         program.Kill();
                     }
-                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(LicenceTests.m_strLicenceKey))
-                    {
-                        key.DeleteValue("Azure Active Directory_Err", false);
-                    }
+                    LicenceTests.ClearRefusals();
                     if (Directory.Exists(strData))
                     {
                         Directory.Delete(strData, true);
