@@ -325,9 +325,9 @@ namespace O365Audit
                             {
                                 foreach (ComponentWiseLicenseStatus CLS in domainInfoToEnqueue.ComponentWiseLicenseStatus)
                                 {
-                                    // This branch sorts every component except AzureAD under
-                                    // "_OD".
-                                    string strLogFile = (CLS.ComponentName == LicensedComponent.AzureAD) ? "_AD" : "_OD";
+                                    // Each component gets its own suffix, as in the switch above;
+                                    // any other component stays under "_OD".
+                                    string strLogFile = (CLS.ComponentName == LicensedComponent.AzureAD) ? "_AD" : (CLS.ComponentName == LicensedComponent.Skype) ? "_SKYPE" : (CLS.ComponentName == LicensedComponent.Teams) ? "_TEAMS" : "_OD";
                                     switch (CLS.ReasonForInvalid)
                                     {
                                         case LicenseStatus.EnabledUsersExceedLicCount:

@@ -719,7 +719,7 @@ namespace O365Audit
                             if (type == "GCC High government plan")
                                 sourceDomain.m_strUrl = "manage.office365.us";
                             if (type == "DoD government plan")
-                                sourceDomain.m_strUrl = "protection.apps.mil";
+                                sourceDomain.m_strUrl = "manage.protection.apps.mil";
 
                         }
 

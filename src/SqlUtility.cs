@@ -625,9 +625,7 @@ namespace O365Audit
                                 auditData.ItemType = "Permission Level";
                                 auditData.Operation = "PermissionLevelRevoked";
                             }
-                            // After SplitCamelCase the string has spaces, so this exact compare
-                            // only matches if the split leaves it unchanged.
-                            if (strParsedOperation == "SearchQueryPerformed")
+                            if (strParsedOperation == "Search Query Performed")
                             {
                                 strParsedOperation = "Search Query Performed";
                                 auditDataRaw.ItemType = "Tenant";
@@ -688,9 +686,8 @@ namespace O365Audit
                                     auditDataRaw.ObjectId = "N/A";
                                 }
                             }
-                            // Once ModifiedProperties is present, the detail text is only the last
-                            // property's change. Each loop pass reassigns the string instead of
-                            // adding to it.
+                            // Once ModifiedProperties is present, the detail text lists each
+                            // property's change.
                             if (auditData.ModifiedProperties != null && auditData.ModifiedProperties.Length > 0)
                             {
                                 var strMOdifiedProperties = string.Empty;
@@ -699,7 +696,7 @@ namespace O365Audit
                                 {
                                     // mp.OldValue and mp.NewValue are dereferenced with ToString,
                                     // so a null value throws and the method returns null.
-                                    strMOdifiedProperties = "\"" + Common.SplitCamelCase(mp.Name.ToString()) + "\" Changed from ";
+                                    strMOdifiedProperties += "\"" + Common.SplitCamelCase(mp.Name.ToString()) + "\" Changed from ";
 
                                     if (string.IsNullOrEmpty(mp.OldValue.ToString()))
                                     {
@@ -942,9 +939,7 @@ namespace O365Audit
                                 memberId = new IdentityTypeValuePair { ID = "N/A", Type = IdentityType.Other };
                             }
 
-                            // ObjectId is only set when the member was not found, and then only to
-                            // "N/A". A known member is never written into ObjectId.
-                            if (memberId.ID == "N/A" && string.IsNullOrEmpty(auditDataRaw.ObjectId))
+                            if (memberId.ID != "N/A" && string.IsNullOrEmpty(auditDataRaw.ObjectId))
                             {
                                 auditDataRaw.ObjectId = memberId.ID;
                             }
@@ -1099,9 +1094,7 @@ namespace O365Audit
                                     // out of the detail list.
                                     if (objExtendedProperty.Name != "Included Updated Properties")
                                     {
-                                        // Unlike the other listings, these entries have no line
-                                        // break between them, so they run together on one line.
-                                        strModifiedPropertiesChanges = strModifiedPropertiesChanges + "\t\t\t" + objExtendedProperty.Name + " : " + objExtendedProperty.Value;
+                                        strModifiedPropertiesChanges = strModifiedPropertiesChanges + "\t\t\t" + objExtendedProperty.Name + " : " + objExtendedProperty.Value + Environment.NewLine;
                                     }
                                 }
                             }
@@ -2584,10 +2577,10 @@ namespace O365Audit
 
                             string[] Temp = Regex.Split(strMessageData, "</");
 
-                            // Sharing events whose tag is "Added to group" leave tuple null, so
+                            // Sharing events whose value is "Added to group" leave tuple null, so
                             // they are not stored. Group membership is reported by AddedToGroup
                             // instead.
-                            if (Temp[1] != "Added to group")
+                            if (Temp[0] != "Added to group")
                                 tuple = new Tuple<string, string, string>("Permissions Granted", "High", ((OneDriveAuditData)auditData).ObjectId + " : " + Temp[1] + " to " + ((OneDriveAuditData)auditData).TargetUserOrGroupName + " : \"" + Temp[0] + "\"");
 
                             break;
@@ -2796,22 +2789,21 @@ namespace O365Audit
                     case "GroupAdded":
                         {
                             auditDataRaw.ItemType = "Group";
-                            // The group name is taken from the third modified property, so fewer
-                            // than three properties throws and the event is dropped. ToString
-                            // shows the ModifiedProperties object itself.
-                            tuple = new Tuple<string, string, string>("Group Created", "Low", "Group \"" + auditData.ModifiedProperties[2]?.ToString() + "\" : Created");
+                            // The group name is taken from the third modified property's new
+                            // value, so fewer than three properties throws and the event is dropped.
+                            tuple = new Tuple<string, string, string>("Group Created", "Low", "Group \"" + auditData.ModifiedProperties[2]?.NewValue + "\" : Created");
                             break;
                         }
                     case "GroupRemoved":
                         {
                             auditDataRaw.ItemType = "Group";
-                            tuple = new Tuple<string, string, string>("Group Removed", "High", "Group \"" + auditData.ModifiedProperties[2]?.ToString() + "\" : Removed");
+                            tuple = new Tuple<string, string, string>("Group Removed", "High", "Group \"" + auditData.ModifiedProperties[2]?.NewValue + "\" : Removed");
                             break;
                         }
                     case "GroupUpdated":
                         {
                             auditDataRaw.ItemType = "Group";
-                            tuple = new Tuple<string, string, string>("Group Updated", "Medium", "Group \"" + auditData.ModifiedProperties[2]?.ToString() + "\" : Updated");
+                            tuple = new Tuple<string, string, string>("Group Updated", "Medium", "Group \"" + auditData.ModifiedProperties[2]?.NewValue + "\" : Updated");
                             break;
                         }
                     case "SiteCollectionAdminAdded":
@@ -3032,9 +3024,8 @@ namespace O365Audit
 
                             foreach (ModifiedProperties modifiedProperty in auditData.ModifiedProperties)
                             {
-                                // An empty old value prints as N/A. A non-empty one gets an extra
-                                // opening quote, so the old value is shown with doubled quotes.
-                                strResult = strResult + "\"" + modifiedProperty.Name?.ToString() + "\" Changed from \"" + (string.IsNullOrEmpty(modifiedProperty.OldValue.ToString()) ? "N/A" : "\"" + modifiedProperty.OldValue?.ToString()) + "\" " + Environment.NewLine + "To \"" + modifiedProperty.NewValue?.ToString() + "\"" + Environment.NewLine;
+                                // An empty old value prints as N/A.
+                                strResult = strResult + "\"" + modifiedProperty.Name?.ToString() + "\" Changed from \"" + (string.IsNullOrEmpty(modifiedProperty.OldValue.ToString()) ? "N/A" : modifiedProperty.OldValue?.ToString()) + "\" " + Environment.NewLine + "To \"" + modifiedProperty.NewValue?.ToString() + "\"" + Environment.NewLine;
                             }
                             auditDataRaw.ItemType = "Tenant";
                             strResult = strResult.Trim();
@@ -3059,7 +3050,7 @@ namespace O365Audit
 
                             foreach (ModifiedProperties modifiedProperty in auditData.ModifiedProperties)
                             {
-                                strResult = strResult + "\"" + modifiedProperty.Name?.ToString() + "\" Changed from \"" + (string.IsNullOrEmpty(modifiedProperty.OldValue.ToString()) ? "N/A" : "\"" + modifiedProperty.OldValue?.ToString()) + "\" " + Environment.NewLine + "To \"" + modifiedProperty.NewValue?.ToString() + "\"" + Environment.NewLine;
+                                strResult = strResult + "\"" + modifiedProperty.Name?.ToString() + "\" Changed from \"" + (string.IsNullOrEmpty(modifiedProperty.OldValue.ToString()) ? "N/A" : modifiedProperty.OldValue?.ToString()) + "\" " + Environment.NewLine + "To \"" + modifiedProperty.NewValue?.ToString() + "\"" + Environment.NewLine;
                             }
 
                             auditDataRaw.ItemType = "Service Principal";
@@ -3078,7 +3069,7 @@ namespace O365Audit
 
                             foreach (ModifiedProperties modifiedProperty in auditData.ModifiedProperties)
                             {
-                                strResult = strResult + "\"" + modifiedProperty.Name?.ToString() + "\" Changed from \"" + (string.IsNullOrEmpty(modifiedProperty.OldValue.ToString()) ? "N/A" : "\"" + modifiedProperty.OldValue?.ToString()) + "\" " + Environment.NewLine + "To \"" + modifiedProperty.NewValue?.ToString() + "\"" + Environment.NewLine;
+                                strResult = strResult + "\"" + modifiedProperty.Name?.ToString() + "\" Changed from \"" + (string.IsNullOrEmpty(modifiedProperty.OldValue.ToString()) ? "N/A" : modifiedProperty.OldValue?.ToString()) + "\" " + Environment.NewLine + "To \"" + modifiedProperty.NewValue?.ToString() + "\"" + Environment.NewLine;
                             }
 
                             auditDataRaw.ItemType = "Service Principal";
@@ -3714,12 +3705,6 @@ namespace O365Audit
             p = Common.SplitCamelCase(p);
             skypeAuditData.ItemType = p;
 
-            // ObjectId is filled with "N/A" up front. Because of that, the Identity parameter
-            // below never replaces it when it was empty.
-            if (string.IsNullOrEmpty(skypeAuditData.ObjectId))
-            {
-                skypeAuditData.ObjectId = "N/A";
-            }
             // The listed cmdlets are matched case-sensitively with fixed ratings. All others go to
             // GetSFBOperation and are rated by verb.
             switch (strOperation)
@@ -3876,6 +3861,12 @@ namespace O365Audit
                 {
                     strDetailedOperation = strDetailedOperation + " with following details :" + Environment.NewLine + strParameters;
                 }
+            }
+
+            // An ObjectId that neither the record nor its Identity parameter filled becomes "N/A".
+            if (string.IsNullOrEmpty(skypeAuditData.ObjectId))
+            {
+                skypeAuditData.ObjectId = "N/A";
             }
 
             // Directory distinguished names starting "CN=" are not shown as object names and

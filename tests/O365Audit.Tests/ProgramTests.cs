@@ -51,6 +51,8 @@ namespace O365Audit.Tests
                 File.WriteAllText(strDump, "[" + SqlUtilityTests.Record("OneDrive", "FileUploaded") + "]");
                 string strMoved = Path.Combine(tenant.Folder, "DT_INST_FAILD", "SqlFailed", Path.GetFileName(strDump));
                 LicenceTests.WriteRefusal("Azure Active Directory_Err", "No license found");
+                LicenceTests.WriteRefusal("OneDrive_Err", "No license found");
+                LicenceTests.WriteRefusal("MS Teams_Err", "Warning: Currently not tracking changes as number of enabled users has exceeded the number of licensed users");
                 var start = new ProcessStartInfo("mono", "\"" + Path.Combine(Common.ExecutionPath, "O365Audit.exe") + "\"") { UseShellExecute = false };
                 start.EnvironmentVariables["programdata"] = strData;
                 Process program = Process.Start(start);
@@ -68,6 +70,8 @@ namespace O365Audit.Tests
                     // One retry pass later the dump is still there: no component is licensed.
                     Thread.Sleep(11000);
                     Assert.True(File.Exists(strMoved));
+                    Assert.Contains("No License Found", (string)tenant.Read("AG_COMM", "AG_COMM_OD"));
+                    Assert.Contains("enabled users has exceeded", (string)tenant.Read("AG_COMM", "AG_COMM_TEAMS"));
                     Assert.False(program.HasExited);
                 }
                 finally

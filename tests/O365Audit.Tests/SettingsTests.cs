@@ -42,6 +42,8 @@ namespace O365Audit.Tests
                 Assert.Equal("127.0.0.1,1500", bld.DataSource);
                 Assert.Equal("Db1", bld.InitialCatalog);
                 Assert.Equal("pass'word", bld.Password);
+                tenant.Write("Globaladmininfo", "SubscriptionType", "DoD government plan");
+                Assert.Equal("manage.protection.apps.mil", tenant.DomainInfo(m_log).m_strUrl);
             }
         }
 

@@ -101,7 +101,7 @@ namespace O365Audit.Tests
             Assert.Equal("Members Added", (string)byComponent["Microsoft Teams"]["Operation"]);
             Assert.Contains("Role Assigned: Owner", (string)byComponent["Microsoft Teams"]["_What"]);
             Assert.Equal("bob@contoso.onmicrosoft.com", (string)byComponent["Microsoft Teams"]["ObjectName"]);
-            Assert.Equal("N/A", (string)byComponent["Skype For Business"]["ObjectName"]);
+            Assert.Equal("Global", (string)byComponent["Skype For Business"]["ObjectName"]);
             Assert.Contains("AdmitAnonymousUsersByDefault : False", (string)byComponent["Skype For Business"]["_What"]);
             Assert.Equal("new.user@contoso.onmicrosoft.com", (string)byComponent["Azure Active Directory"]["ObjectName"]);
             Assert.StartsWith("Data insertion successful on : ", (string)m_tenant.Read("Changes", "DT_INST"));
@@ -142,6 +142,29 @@ namespace O365Audit.Tests
             Assert.Equal("N/A", (string)rows[1]["ObjectName"]);
             Assert.Equal("Something New Happened", (string)rows[2]["Operation"]);
             Assert.Contains("Color##LEPSPOABREAK##red##LEPSPOABREAK##blue", (string)Rows("O365_EVENT_DETAILS")[2]["ModifiedProperties"]);
+        }
+
+        [Fact]
+        public void RulesNameTheirObjectsAndListEveryChange()
+        {
+            string strNoObject = ", \"ObjectId\": \"\", \"Target\": [{\"ID\": \"dan@contoso.onmicrosoft.com\", \"Type\": 5}, {\"ID\": \"Contoso\", \"Type\": 1}]";
+            var rows = Load(
+                Record("AzureActiveDirectory", "SomethingNewHappened", ", \"ObjectId\": \"x\", \"ExtendedProperties\": [], \"ModifiedProperties\": [{\"Name\": \"Color\", \"OldValue\": \"red\", \"NewValue\": \"blue\"}, {\"Name\": \"Size\", \"OldValue\": \"S\", \"NewValue\": \"L\"}]"),
+                Record("OneDrive", "SearchQueryPerformed", ", \"ObjectId\": \"x\""),
+                Record("AzureActiveDirectory", "Remove member from group.", strNoObject + ", \"ExtendedProperties\": [{\"Name\": \"Group.DisplayName\", \"Value\": \"[] => [Sales];\"}]"),
+                Record("AzureActiveDirectory", "Update company", strNoObject + ", \"ExtendedProperties\": [{\"Name\": \"A\", \"Value\": \"1\"}, {\"Name\": \"B\", \"Value\": \"2\"}]"),
+                Record("OneDrive", "GroupAdded", ", \"ObjectId\": \"x\", \"ModifiedProperties\": [{\"Name\": \"Id\", \"OldValue\": \"\", \"NewValue\": \"7\"}, {\"Name\": \"Owner\", \"OldValue\": \"\", \"NewValue\": \"dan\"}, {\"Name\": \"Name\", \"OldValue\": \"\", \"NewValue\": \"Marketing\"}]"),
+                Record("OneDrive", "SharingSet", ", \"ObjectId\": \"x\", \"EventData\": \"<Type>Added to group</Type>\""),
+                Record("OneDrive", "NetworkAccessPolicyChanged", ", \"ObjectId\": \"x\", \"ModifiedProperties\": [{\"Name\": \"Policy\", \"OldValue\": \"Allow\", \"NewValue\": \"Block\"}]"));
+            Assert.Equal(6, rows.Count);
+            Assert.Contains("\"Color\" Changed from", (string)rows[0]["_What"]);
+            Assert.Contains("\"Size\" Changed from", (string)rows[0]["_What"]);
+            Assert.Equal("Tenant", (string)rows[1]["ObjectClass"]);
+            Assert.Equal("dan@contoso.onmicrosoft.com", (string)rows[2]["ObjectName"]);
+            Assert.Equal("Member \"dan@contoso.onmicrosoft.com\" removed from group : \"Sales\"", (string)rows[2]["_What"]);
+            Assert.Contains("A : 1" + Environment.NewLine + "\t\t\tB : 2", (string)rows[3]["_What"]);
+            Assert.Equal("Group \"Marketing\" : Created", (string)rows[4]["_What"]);
+            Assert.StartsWith("Network Access Policy Changed" + Environment.NewLine + "\"Policy\" Changed from \"Allow\" ", (string)rows[5]["_What"]);
         }
 
         [Fact]
