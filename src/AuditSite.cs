@@ -652,7 +652,7 @@ namespace O365Audit
                 // Each tenant and content type pair has its own database file, named by
                 // concatenating the two strings, so handled IDs of one feed never hide records of
                 // another.
-                CSqlLiteHandler objCSqlLiteHandler = new CSqlLiteHandler(tenantId + AuditType);
+                CSqlLiteHandler objCSqlLiteHandler = new CSqlLiteHandler(tenantId + AuditType, m_errorAndLog);
                 objCSqlLiteHandler.m_errorAndLog = m_errorAndLog;
 
 
@@ -744,6 +744,12 @@ namespace O365Audit
                                             // next run.
                                             objCSqlLiteHandler.SetProcessedTrue(it.Key);
                                             strFinalOp += item;
+                                        }
+                                        else
+                                        {
+                                            // A refused download is reported like a thrown one;
+                                            // the blob keeps no marker and is asked for again.
+                                            strExceptions = strExceptions + "\n" + response.Result.ReasonPhrase;
                                         }
                                     }
                                     catch (Exception e)
@@ -869,10 +875,12 @@ namespace O365Audit
 
                 /// <summary>
                 /// Opens or creates the SQLite file that records handled content and record IDs for
-                /// one tenant and feed key, and makes sure the table and indexes exist.
+                /// one tenant and feed key, and makes sure the table and indexes exist. The logger is
+                /// set first, because the steps below log their own failures.
                 /// </summary>
-                public CSqlLiteHandler(string strTanentId)
+                public CSqlLiteHandler(string strTanentId, ErrorAndLog errorAndLog)
                 {
+                    m_errorAndLog = errorAndLog;
                     // The database folder sits next to the running executable, under ProcessedDb,
                     // and is created if it is missing.
                     string strDBFilePath = System.Windows.Forms.Application.ExecutablePath;
@@ -965,17 +973,22 @@ namespace O365Audit
                     {
                         if (m_objSQLite != null)
                         {
-                            SQLiteCommand commA2 = new SQLiteCommand("select date_inserted from PROCESSED_RECORD where m_record_ID = @m_record_ID LIMIT 1", m_objSQLite);//content Id is being used 
-                            commA2.Parameters.AddWithValue("@m_record_ID", strcontentId);
-                            SQLiteDataReader reflector2 = commA2.ExecuteReader();
-                            
-                            if (reflector2.HasRows)
+                            // The command and its reader are disposed on every path, so no
+                            // statement stays open on the database file.
+                            using (SQLiteCommand commA2 = new SQLiteCommand("select date_inserted from PROCESSED_RECORD where m_record_ID = @m_record_ID LIMIT 1", m_objSQLite))//content Id is being used 
                             {
-                                while (reflector2.Read())
+                                commA2.Parameters.AddWithValue("@m_record_ID", strcontentId);
+                                using (SQLiteDataReader reflector2 = commA2.ExecuteReader())
                                 {
-                                    DateTime dateInserted = reflector2.GetDateTime(0);     
+                                    if (reflector2.HasRows)
+                                    {
+                                        while (reflector2.Read())
+                                        {
+                                            DateTime dateInserted = reflector2.GetDateTime(0);     
 
-                                    return true;
+                                            return true;
+                                        }
+                                    }
                                 }
                             }
                         }

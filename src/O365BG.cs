@@ -113,9 +113,14 @@ namespace O365Audit
                         }
 
                         // A tenant with a running audit is also skipped, so one tenant never has
-                        // two audit threads at once.
-                        blAuditStarted = m_strTenantsUnderAudit.Value.Contains(strDomain);
-                        // The cleanup block at the end runs only when this flag is true.
+                        // two audit threads at once. The list is shared with the audit threads,
+                        // so every use of it, and of the running count, holds its lock.
+                        lock (m_strTenantsUnderAudit)
+                        {
+                            blAuditStarted = m_strTenantsUnderAudit.Value.Contains(strDomain);
+                        }
+                        // The cleanup block at the end runs only when this flag is true, that is
+                        // when the domain was queued for an audit that inserts into its tables.
                         bool blDataTableInsertion = false;
 
                         if (domainInfoToEnqueue == null && !blAuditStarted)
@@ -315,6 +320,7 @@ namespace O365Audit
                                             {
                                                 m_errorAndLog.WriteErrorLogs(strDomain, "Before Enqueuing Domain for auditing: " + strDomain);
                                                 m_domainInfoWaitQueue.Value.Enqueue(domainInfoToEnqueue);
+                                                blDataTableInsertion = true;
                                                 m_errorAndLog.WriteErrorLogs(strDomain, "After Enqueuing Domain for auditing: " + strDomain);
                                             }
                                         }
@@ -435,7 +441,10 @@ namespace O365Audit
                                 auditSite.AuditComplete += new AuditSite.AuditCompleteHandler(AuditSite_SiteAuditingComplete);
                                 // The domain is marked as under audit before its thread starts.
                                 // This keeps QueueTenants from queuing it again.
-                                m_strTenantsUnderAudit.Value.Add(domainInfo.DomainName);
+                                lock (m_strTenantsUnderAudit)
+                                {
+                                    m_strTenantsUnderAudit.Value.Add(domainInfo.DomainName);
+                                }
 
                                 m_errorAndLog.WriteErrorLogs(domainInfo.DomainName, "Starting Auditing Thread for respective component.");
 
@@ -443,7 +452,10 @@ namespace O365Audit
                                 // The counter goes up on this loop's thread and down in the
                                 // completion handler. The handler runs on whichever thread raises
                                 // AuditComplete.
-                                m_nThreadRunningCount += 1;
+                                lock (m_strTenantsUnderAudit)
+                                {
+                                    m_nThreadRunningCount += 1;
+                                }
                                 thrToAuditO365.Start();
                             }
                             domainInfo = null;
@@ -485,9 +497,12 @@ namespace O365Audit
                 // under-audit entry are released only on the final call.
                 if (!e.IsPartial)
                 {
-                    if (m_nThreadRunningCount > 0)
-                        m_nThreadRunningCount -= 1;
-                    m_strTenantsUnderAudit.Value.Remove(domainInfo.DomainName);
+                    lock (m_strTenantsUnderAudit)
+                    {
+                        if (m_nThreadRunningCount > 0)
+                            m_nThreadRunningCount -= 1;
+                        m_strTenantsUnderAudit.Value.Remove(domainInfo.DomainName);
+                    }
                 }
 
                 using (SqlUtility sqlUtility = new SqlUtility(m_errorAndLog))
@@ -959,7 +974,7 @@ namespace O365Audit
                     sourceDomainInfo.Modern_DomainName,
                     m_errorAndLog);
                 RegistryUtility.SetUserCount(sourceDomainInfo.DomainName, nTotalLicensedUsers.ToString(), m_errorAndLog);
-                RegistryUtility.SetUserUpdateTime(sourceDomainInfo.DomainName, sourceDomainInfo.LicensedUsersCheckTime.ToString(), m_errorAndLog);
+                RegistryUtility.SetUserUpdateTime(sourceDomainInfo.DomainName, sourceDomainInfo.LicensedUsersCheckTime.ToString(CultureInfo.InvariantCulture), m_errorAndLog);
             }
             GC.Collect();
         }

@@ -34,7 +34,12 @@ namespace O365Audit
                     // releases mutex properly
                     mutex.ReleaseMutex();
                 }
-            }catch (Exception) { }
+            }
+            catch (Exception ex)
+            {
+                // A failed start or run is written to the error log instead of being dropped.
+                new ErrorAndLog(DateTime.Now, true).WriteLog(LogType.Error, "Program", "Main", DateTime.Now, ex.Message, ex.StackTrace);
+            }
         }
     }
 }

@@ -204,9 +204,9 @@ namespace O365Audit
             }
             catch (Exception)
             {
+                return false;
             }
 
-            // True is returned even when writing failed, because the exception is swallowed above.
             return true;
         }
 
@@ -670,14 +670,14 @@ namespace O365Audit
                         {
                             // If DelRecDate is empty, the current time is stored and reported, so
                             // cleanup waits a full interval.
-                            subKey.SetValue("DelRecDate", now.ToString());
+                            subKey.SetValue("DelRecDate", now.ToString(CultureInfo.InvariantCulture));
                         }
                         else
                             DateTime.TryParse(recCleanup, CultureInfo.InvariantCulture, DateTimeStyles.None, out now);
                     }
                     else
                     {
-                        subKey.SetValue("DelRecDate", now.ToString());
+                        subKey.SetValue("DelRecDate", now.ToString(CultureInfo.InvariantCulture));
                         now = now.AddDays(-1);
                     }
                     sourceDomain.LastOldRecordsCleanupTime = now;
@@ -690,7 +690,7 @@ namespace O365Audit
                         var userUpdateTime = subKey.GetValue("UserUpdateTime").ToString();
                         if (string.IsNullOrEmpty(userUpdateTime))
                         {
-                            subKey.SetValue("UserUpdateTime", now2.ToString());
+                            subKey.SetValue("UserUpdateTime", now2.ToString(CultureInfo.InvariantCulture));
                         }
                         else
                             DateTime.TryParse(userUpdateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out now2);

@@ -24,8 +24,8 @@ namespace O365Audit
         }
 
         /// <summary>
-        /// The finalizer calls Dispose, which clears the shared static logger even while other
-        /// instances may be in use.
+        /// The finalizer calls Dispose, which leaves the shared static logger to the instances and
+        /// static methods still in use.
         /// </summary>
         ~SqlUtility()
         {
@@ -34,13 +34,11 @@ namespace O365Audit
 
         public void Dispose()
         {
-            m_ErrorAndLog = null;
             GC.Collect();
         }
 
         /// <summary>
-        /// The logger is static and shared by all instances. Dispose on any instance clears it for
-        /// every static method.
+        /// The logger is static and shared by all instances and the static methods.
         /// </summary>
         private static ErrorAndLog m_ErrorAndLog { get; set; }
 
@@ -343,8 +341,8 @@ namespace O365Audit
                     createCmd.Dispose();
                 }
 
-                // The time is stored with the current culture's default format.
-                string dTime = DateTime.Now.ToString();
+                // The time is stored in the invariant format that GetSourceDomainInfo parses.
+                string dTime = DateTime.Now.ToString(CultureInfo.InvariantCulture);
 
                 RegistryUtility.SetLastCleanUpTime(domainName, dTime, m_ErrorAndLog);
             }
@@ -370,7 +368,7 @@ namespace O365Audit
                     createCmd.Dispose();
                 }
 
-                string dTime = DateTime.Now.ToString();
+                string dTime = DateTime.Now.ToString(CultureInfo.InvariantCulture);
 
                 RegistryUtility.SetLastCleanUpTime(domainName, dTime, m_ErrorAndLog);
             }
@@ -503,8 +501,7 @@ namespace O365Audit
         /// <summary>
         /// Maps one audit record to (friendly operation, criticality, detail text) and rewrites
         /// fields of the record in place. Criticality is "Low", "Medium" or "High". Any exception
-        /// inside is swallowed by the empty catch, and whatever tuple was built so far is returned,
-        /// possibly null.
+        /// inside is logged, and whatever tuple was built so far is returned, possibly null.
         /// </summary>
         private Tuple<string, string, string> GetEventFriendlyNameAndCriticality(ref IAuditData auditDataRaw)
         {
@@ -954,8 +951,6 @@ namespace O365Audit
                             auditDataRaw.ItemType = "User";
                             var azureADData = (AzureADAuditData)auditDataRaw;
                             var userId = azureADData.Target.Find(itm => itm.Type == IdentityType.Name);
-                            // userOtherId is dereferenced without a null check. With no Other-type
-                            // target this throws, and the event is dropped.
                             var userOtherId = azureADData.Target.Find(itm => itm.Type == IdentityType.Other);
 
                             if (userId == null)
@@ -976,8 +971,8 @@ namespace O365Audit
 
                             // The Other-type id is reduced to a hex-like prefix by removing
                             // "User_" and dashes. That prefix is then removed from the displayed
-                            // user value.
-                            var strPrefix = userOtherId.ID.Replace("User_", "").Replace("-", "");
+                            // user value. Without an Other-type target the prefix is "N/A".
+                            var strPrefix = userOtherId?.ID.Replace("User_", "").Replace("-", "") ?? "N/A";
 
                             if (strPrefix != "N/A" && string.IsNullOrEmpty(auditDataRaw.ObjectId))
                             {
@@ -3082,8 +3077,10 @@ namespace O365Audit
                         }
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                m_ErrorAndLog.WriteLog(LogType.Error, "SqlUtility", "GetEventFriendlyNameAndCriticality", DateTime.Now, ex.Message, ex.StackTrace);
+            }
 
             return tuple;
         }
@@ -4439,7 +4436,7 @@ namespace O365Audit
                                     // Slot 37 is the level that fills Criticality.
                                     object[] queryValues = new object[] {
                                                           (string.IsNullOrEmpty(objUsers.ClientIP) ? "N/A" : objUsers.ClientIP.Replace("'", "`")) //0
-                                                        , objUsers.CreationTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) //1
+                                                        , objUsers.CreationTime.ToLocalTime() //1
                                                         , objUsers is OneDriveAuditData && ((OneDriveAuditData)objUsers).CustomEvent != null ? ((OneDriveAuditData)objUsers).CustomEvent.Replace("'", "`") : "" //2
                                                         , objUsers is OneDriveAuditData && ((OneDriveAuditData)objUsers).DestinationFileExtension != null ? ((OneDriveAuditData)objUsers).DestinationFileExtension.Replace("'", "`") : ""//3
                                                         , objUsers is OneDriveAuditData && ((OneDriveAuditData)objUsers).DestinationFileName != null ? ((OneDriveAuditData)objUsers).DestinationFileName.Replace("'", "`") : ""//4
@@ -4553,14 +4550,14 @@ namespace O365Audit
                 // file is moved into a SqlFailed subfolder so it is kept for another attempt. A
                 // file already inside SqlFailed is left in place, so nesting never deepens.
                 FileInfo fInfo = new FileInfo(backupDumpFilePath);
-                if (!fInfo.DirectoryName.EndsWith("SqlFailed", StringComparison.OrdinalIgnoreCase))
+                // A file that is gone, or whose name is already taken in SqlFailed, stays where
+                // it is, so the move cannot throw before the logging below.
+                if (fInfo.Exists && !fInfo.DirectoryName.EndsWith("SqlFailed", StringComparison.OrdinalIgnoreCase) && !File.Exists(fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fInfo.Name))
                 {
                     if (!Directory.Exists(fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed"))
                     {
                         Directory.CreateDirectory(fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed");
                     }
-                    // File.Move throws if a file of that name already exists in SqlFailed. That
-                    // exception leaves this catch before the logging below runs.
                     File.Move(backupDumpFilePath, fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fInfo.Name);
                 }
                 errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);

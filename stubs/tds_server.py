@@ -259,6 +259,12 @@ class Session(socketserver.BaseRequestHandler):
                 size = data[i + 2]
                 value = None if size == 0 else int.from_bytes(data[i + 3:i + 3 + size], 'little', signed=True)
                 i += 3 + size
+            elif kind == 0x6F:
+                # datetime: days since 1900-01-01, then 1/300 s since midnight, kept as text
+                size = data[i + 2]
+                days, ticks = struct.unpack('<iI', data[i + 3:i + 11]) if size == 8 else (0, 0)
+                value = None if size == 0 else (datetime.datetime(1900, 1, 1) + datetime.timedelta(days=days, milliseconds=round(ticks * 10 / 3))).strftime('%Y-%m-%d %H:%M:%S')
+                i += 3 + size
             else:
                 return error(8016, 'Unsupported parameter type 0x%02x' % kind) + done(error=True)
             if name:
