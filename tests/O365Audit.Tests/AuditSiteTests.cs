@@ -99,6 +99,25 @@ namespace O365Audit.Tests
         }
 
         [Fact]
+        public void AnUnopenableProcessedDbOrARefusedBlobDoesNotStopTheRunButIsReported()
+        {
+            string strDb = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "ProcessedDb", m_tenant.Name + "Audit.SharePoint");
+            Directory.CreateDirectory(strDb);
+            Directory.CreateDirectory(Path.Combine(m_strRecords, "Audit.General", "gone.json"));
+            try
+            {
+                var events = Audit();
+                Assert.Equal(new[] { "8", "15", "6", "4", "23", "25" }, RecordTypes(events.Where(e => e.IsPartial)));
+                Assert.True(events.Last().Success);
+                Assert.Contains("Not Found", (string)m_tenant.Read("AG_COMM", "AG_COMM_TEAMS"));
+            }
+            finally
+            {
+                Directory.Delete(strDb);
+            }
+        }
+
+        [Fact]
         public void MoreBlobsThanOnePageAreAllFetched()
         {
             string strFolder = Path.Combine(m_strRecords, "Audit.AzureActiveDirectory");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -16,7 +17,7 @@ namespace O365Audit.Tests
         private readonly string m_strData = Path.Combine(Path.GetTempPath(), "o365sql" + Guid.NewGuid().ToString("N"));
         private readonly StandIn m_sql;
         private readonly TestTenant m_tenant;
-        private readonly ErrorAndLog m_log = new ErrorAndLog(DateTime.Now, false);
+        private readonly ErrorAndLog m_log = new ErrorAndLog(DateTime.Now, true);
         private readonly string m_strDatabase = "Audit" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public SqlUtilityTests()
@@ -58,7 +59,10 @@ namespace O365Audit.Tests
             SourceDomainInfo info = m_tenant.DomainInfo(m_log);
             string strError = "";
             Assert.True(SqlUtility.ValidateSqlConnection(info.SqlConnectionString, ref strError, m_log), strError);
-            new SqlUtility(m_log).WriteXmlToSql(info, strDump, m_log);
+            var sqlUtility = new SqlUtility(m_log);
+            // Another worker's instance is done meanwhile, as the form's workers run side by side.
+            new SqlUtility(m_log).Dispose();
+            sqlUtility.WriteXmlToSql(info, strDump, m_log);
             Assert.False(File.Exists(strDump));
             return Rows("O365_MAIN");
         }
@@ -116,6 +120,13 @@ namespace O365Audit.Tests
             Assert.False(File.Exists(strDump));
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(strDump), "SqlFailed", Path.GetFileName(strDump))));
             Assert.StartsWith("Connection failed on : ", (string)m_tenant.Read("Changes", "DT_INST"));
+
+            // A second dump of the same name stays where it is, and the failure is still recorded.
+            File.WriteAllText(strDump, "[]");
+            m_tenant.Write("Changes", "DT_INST", "");
+            new SqlUtility(m_log).WriteXmlToSql(m_tenant.DomainInfo(m_log), strDump, m_log);
+            Assert.True(File.Exists(strDump));
+            Assert.StartsWith("Connection failed on : ", (string)m_tenant.Read("Changes", "DT_INST"));
         }
 
         [Fact]
@@ -155,8 +166,10 @@ namespace O365Audit.Tests
                 Record("AzureActiveDirectory", "Update company", strNoObject + ", \"ExtendedProperties\": [{\"Name\": \"A\", \"Value\": \"1\"}, {\"Name\": \"B\", \"Value\": \"2\"}]"),
                 Record("OneDrive", "GroupAdded", ", \"ObjectId\": \"x\", \"ModifiedProperties\": [{\"Name\": \"Id\", \"OldValue\": \"\", \"NewValue\": \"7\"}, {\"Name\": \"Owner\", \"OldValue\": \"\", \"NewValue\": \"dan\"}, {\"Name\": \"Name\", \"OldValue\": \"\", \"NewValue\": \"Marketing\"}]"),
                 Record("OneDrive", "SharingSet", ", \"ObjectId\": \"x\", \"EventData\": \"<Type>Added to group</Type>\""),
-                Record("OneDrive", "NetworkAccessPolicyChanged", ", \"ObjectId\": \"x\", \"ModifiedProperties\": [{\"Name\": \"Policy\", \"OldValue\": \"Allow\", \"NewValue\": \"Block\"}]"));
-            Assert.Equal(6, rows.Count);
+                Record("OneDrive", "NetworkAccessPolicyChanged", ", \"ObjectId\": \"x\", \"ModifiedProperties\": [{\"Name\": \"Policy\", \"OldValue\": \"Allow\", \"NewValue\": \"Block\"}]"),
+                Record("AzureActiveDirectory", "Hard Delete user.", strNoObject),
+                Record("AzureActiveDirectory", "Remove delegated permission grant.", ", \"ObjectId\": \"x\", \"ModifiedProperties\": [{\"Name\": \"Scope\", \"NewValue\": \"Mail.Read\"}]"));
+            Assert.Equal(7, rows.Count);
             Assert.Contains("\"Color\" Changed from", (string)rows[0]["_What"]);
             Assert.Contains("\"Size\" Changed from", (string)rows[0]["_What"]);
             Assert.Equal("Tenant", (string)rows[1]["ObjectClass"]);
@@ -165,6 +178,9 @@ namespace O365Audit.Tests
             Assert.Contains("A : 1" + Environment.NewLine + "\t\t\tB : 2", (string)rows[3]["_What"]);
             Assert.Equal("Group \"Marketing\" : Created", (string)rows[4]["_What"]);
             Assert.StartsWith("Network Access Policy Changed" + Environment.NewLine + "\"Policy\" Changed from \"Allow\" ", (string)rows[5]["_What"]);
+            Assert.Equal("Hard Deleted User", (string)rows[6]["Operation"]);
+            // A record that cannot be mapped is not stored, and the reason is in the error log.
+            Assert.Contains(">GetEventFriendlyNameAndCriticality</Location>", File.ReadAllText(m_log.CurrentLogFilePath));
         }
 
         [Fact]
@@ -184,10 +200,20 @@ namespace O365Audit.Tests
             Load(Record("OneDrive", "FileUploaded", ", \"SourceFileName\": \"old.docx\"", DateTime.UtcNow.AddDays(-3)),
                  Record("OneDrive", "FileUploaded", ", \"SourceFileName\": \"new.docx\""));
             m_tenant.Write(null, "DelRecDate", "");
-            SqlUtility.ExecuteCleanUpProceduresPredefinedTHa(m_tenant.DomainInfo(m_log).SqlConnectionString, m_tenant.Name, m_log);
+            // The time is stored so that it reads back the same under a day-first culture.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                SqlUtility.ExecuteCleanUpProceduresPredefinedTHa(m_tenant.DomainInfo(m_log).SqlConnectionString, m_tenant.Name, m_log);
+                Assert.InRange(DateTime.Now - m_tenant.DomainInfo(m_log).LastOldRecordsCleanupTime, TimeSpan.Zero, TimeSpan.FromMinutes(1));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal("new.docx", (string)Assert.Single(Rows("O365_MAIN_Tha"))["SourceFileName"]);
             Assert.Equal(2, Rows("O365_MAIN").Count);
-            Assert.NotEqual("", (string)m_tenant.Read(null, "DelRecDate"));
         }
     }
 }
