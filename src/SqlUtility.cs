@@ -4546,13 +4546,20 @@ namespace O365Audit
             }
             catch (Exception ex)
             {
+                // The failure is logged and recorded first. A move that throws below, because the
+                // name is already taken in SqlFailed, then cannot hide it, and the caller, which
+                // logs the exception, keeps the file where it is.
+                errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);
+                errorAndLog.WriteErrorLogs(sourceDomainInfo.DomainName, "Exception caught while Writing data to SQL, Exception1 : " + ex.ToString());
+                string currentDate_dd = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
+                string strMessage_dd = "Connection failed on : " + currentDate_dd + ".Reason : " + ex.Message;
+                errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", strMessage_dd);
                 // On an outer failure, such as a connection error or an unreadable file, the dump
                 // file is moved into a SqlFailed subfolder so it is kept for another attempt. A
-                // file already inside SqlFailed is left in place, so nesting never deepens.
+                // file already inside SqlFailed is left in place, so nesting never deepens, and a
+                // file that is already gone has nothing to keep.
                 FileInfo fInfo = new FileInfo(backupDumpFilePath);
-                // A file that is gone, or whose name is already taken in SqlFailed, stays where
-                // it is, so the move cannot throw before the logging below.
-                if (fInfo.Exists && !fInfo.DirectoryName.EndsWith("SqlFailed", StringComparison.OrdinalIgnoreCase) && !File.Exists(fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fInfo.Name))
+                if (fInfo.Exists && !fInfo.DirectoryName.EndsWith("SqlFailed", StringComparison.OrdinalIgnoreCase))
                 {
                     if (!Directory.Exists(fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed"))
                     {
@@ -4560,11 +4567,6 @@ namespace O365Audit
                     }
                     File.Move(backupDumpFilePath, fInfo.DirectoryName + Path.DirectorySeparatorChar + "SqlFailed" + Path.DirectorySeparatorChar + fInfo.Name);
                 }
-                errorAndLog.WriteLog(LogType.Error, "SqlUtility", "WriteXmlToSql", DateTime.Now, ex.Message, ex.StackTrace);
-                errorAndLog.WriteErrorLogs(sourceDomainInfo.DomainName, "Exception caught while Writing data to SQL, Exception1 : " + ex.ToString());
-                string currentDate_dd = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                string strMessage_dd = "Connection failed on : " + currentDate_dd + ".Reason : " + ex.Message;
-                errorAndLog.WriteLogToRegistry("Changes", sourceDomainInfo.DomainName, "DT_INST", strMessage_dd);
             }
         }
         

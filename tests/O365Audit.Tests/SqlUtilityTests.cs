@@ -121,10 +121,14 @@ namespace O365Audit.Tests
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(strDump), "SqlFailed", Path.GetFileName(strDump))));
             Assert.StartsWith("Connection failed on : ", (string)m_tenant.Read("Changes", "DT_INST"));
 
-            // A second dump of the same name stays where it is, and the failure is still recorded.
-            File.WriteAllText(strDump, "[]");
+            // A dump that is already gone, and one whose name is taken in SqlFailed, still have
+            // the failure recorded; the second is left to the caller in its place.
             m_tenant.Write("Changes", "DT_INST", "");
             new SqlUtility(m_log).WriteXmlToSql(m_tenant.DomainInfo(m_log), strDump, m_log);
+            Assert.StartsWith("Connection failed on : ", (string)m_tenant.Read("Changes", "DT_INST"));
+            File.WriteAllText(strDump, "[]");
+            m_tenant.Write("Changes", "DT_INST", "");
+            Assert.Throws<IOException>(() => new SqlUtility(m_log).WriteXmlToSql(m_tenant.DomainInfo(m_log), strDump, m_log));
             Assert.True(File.Exists(strDump));
             Assert.StartsWith("Connection failed on : ", (string)m_tenant.Read("Changes", "DT_INST"));
         }
