@@ -653,7 +653,6 @@ namespace O365Audit
                 // concatenating the two strings, so handled IDs of one feed never hide records of
                 // another.
                 CSqlLiteHandler objCSqlLiteHandler = new CSqlLiteHandler(tenantId + AuditType, m_errorAndLog);
-                objCSqlLiteHandler.m_errorAndLog = m_errorAndLog;
 
 
                 string strFinalOp = "";
