@@ -633,7 +633,6 @@ namespace O365Audit
                 catch (Exception ex)
                 {
                     m_errorAndLog.WriteLog(LogType.Error, "O365AuditSite", "JsonPrettify", DateTime.Now, ex.Message, ex.StackTrace);
-                    ex = ex;
                 }
 
                 // This always returns an empty string. The caller appends the result to

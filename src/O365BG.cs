@@ -140,9 +140,7 @@ namespace O365Audit
                                     switch (CLS.ReasonForInvalid)
                                     {
                                         case LicenseStatus.SupportExpired:
-                                            string strtemp = "Connection failed on : ";
-                                            string strTemp1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                            string strReasonForNotAuditingLicenseValid = strtemp + strTemp1;
+                                            string strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                             strReasonForNotAuditingLicenseValid += ".Reason : Support has Expired. Please contact sales@vendor.example";
 
                                             m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_AD", strReasonForNotAuditingLicenseValid);
@@ -151,9 +149,7 @@ namespace O365Audit
                                             m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_TEAMS", strReasonForNotAuditingLicenseValid);
                                             continue;
                                         case LicenseStatus.LicenseExpired:
-                                            strtemp = "Connection failed on : ";
-                                            strTemp1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                            strReasonForNotAuditingLicenseValid = strtemp + strTemp1;
+                                            strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                             strReasonForNotAuditingLicenseValid += ".Reason : License Expired. Please contact sales@vendor.example";
 
                                             m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_AD", strReasonForNotAuditingLicenseValid);
@@ -162,9 +158,7 @@ namespace O365Audit
                                             m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_TEAMS", strReasonForNotAuditingLicenseValid);
                                             continue;
                                         case LicenseStatus.TrialExpired:
-                                            strtemp = "Connection failed on : ";
-                                            strTemp1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                            strReasonForNotAuditingLicenseValid = strtemp + strTemp1;
+                                            strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                             strReasonForNotAuditingLicenseValid += ".Reason : Trial has Expired. Please contact sales@vendor.example";
 
                                             m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_AD", strReasonForNotAuditingLicenseValid);
@@ -201,33 +195,25 @@ namespace O365Audit
                                 switch (CLS.ReasonForInvalid)
                                 {
                                     case LicenseStatus.EnabledUsersExceedLicCount:
-                                        string strtemp = "Connection failed on : ";
-                                        string strTemp1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                        string strReasonForNotAuditingLicenseValid = strtemp + strTemp1;
+                                        string strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                         strReasonForNotAuditingLicenseValid += ".Reason : Not tracking changes as number of enabled users has exceeded the number of licensed users. Please contact sales@vendor.example";
                                         m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
                                         break;
 
                                     case LicenseStatus.LicenseExpired:
-                                        strtemp = "Connection failed on : ";
-                                        strTemp1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                        strReasonForNotAuditingLicenseValid = strtemp + strTemp1;
+                                        strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                         strReasonForNotAuditingLicenseValid += ".Reason : License Expired. Please contact sales@vendor.example";
                                         m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
                                         break;
 
                                     case LicenseStatus.NoLicenseFound:
-                                        strtemp = "Connection failed on : ";
-                                        strTemp1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                        strReasonForNotAuditingLicenseValid = strtemp + strTemp1;
+                                        strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                         strReasonForNotAuditingLicenseValid += ".Reason : No License Found. Please contact sales@vendor.example";
                                         m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
                                         break;
 
                                     case LicenseStatus.SupportExpired:
-                                        strtemp = "Connection failed on : ";
-                                        strTemp1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                        strReasonForNotAuditingLicenseValid = strtemp + strTemp1;
+                                        strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                         strReasonForNotAuditingLicenseValid += ".Reason : Support has Expired. Please contact sales@vendor.example";
                                         m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_AD", strReasonForNotAuditingLicenseValid);
                                         m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_OD", strReasonForNotAuditingLicenseValid);
@@ -235,9 +221,7 @@ namespace O365Audit
                                         break;
 
                                     case LicenseStatus.TrialExpired:
-                                        strtemp = "Connection failed on : ";
-                                        strTemp1 = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
-                                        strReasonForNotAuditingLicenseValid = strtemp + strTemp1;
+                                        strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                         strReasonForNotAuditingLicenseValid += ".Reason : Trial has Expired. Please contact sales@vendor.example";
                                         m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_AD", strReasonForNotAuditingLicenseValid);
                                         m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM_OD", strReasonForNotAuditingLicenseValid);
@@ -543,8 +527,6 @@ namespace O365Audit
                             // ".dat", which keeps names distinct down to a ten-thousandth of a
                             // second.
                             domainInfo.BackupDumpFileBaseName = BasePath + Path.DirectorySeparatorChar + CurrentDateTimeFileName + ".dat";
-                            
-                            bool bl = File.Exists(domainInfo.BackupDumpFileBaseName);
 
                             if (domainInfo != null && e.AuditDataJSONCollection.Count > 0)
                             {                              

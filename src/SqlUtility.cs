@@ -451,8 +451,6 @@ namespace O365Audit
             {
                 if (auditData.AuditData.Count > 0)
                 {
-                    SourceDomainInfo sourceDomainInfo = auditData.SourceDomainInfo;
-
                     string strTest = string.Empty;
 
                     // The counter runs down so the last element can be told apart and gets no
