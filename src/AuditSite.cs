@@ -74,13 +74,13 @@ namespace O365Audit
                 }
                 // All three content types are fetched into one shared dictionary before anything
                 // is posted, so record types from different feeds are grouped together.
-                string errorStringAD = objCWebHook.RetrieveContent(m_sourceDomainInfo.DomainName, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretKey, "Audit.AzureActiveDirectory", ref keyValuePairs , m_sourceDomainInfo.m_strUrl);
+                string errorStringAD = objCWebHook.RetrieveContent(m_sourceDomainInfo.DomainName, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretKey, "Audit.AzureActiveDirectory", ref keyValuePairs , m_sourceDomainInfo.ApiHost);
                 m_errorAndLog.WriteErrorLogs(m_sourceDomainInfo.DomainName, "after RetrieveContent " + m_filteredAuditDetails.ToString() + "Exception : " + errorStringAD);
                 
-                string errorStringSP = objCWebHook.RetrieveContent(m_sourceDomainInfo.DomainName, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretKey, "Audit.SharePoint", ref keyValuePairs, m_sourceDomainInfo.m_strUrl);
+                string errorStringSP = objCWebHook.RetrieveContent(m_sourceDomainInfo.DomainName, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretKey, "Audit.SharePoint", ref keyValuePairs, m_sourceDomainInfo.ApiHost);
                 m_errorAndLog.WriteErrorLogs(m_sourceDomainInfo.DomainName, "after RetrieveContent " + m_filteredAuditDetails.ToString() + "Exception : " + errorStringSP);
                 
-                string errorStringGen = objCWebHook.RetrieveContent(m_sourceDomainInfo.DomainName, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretKey, "Audit.General", ref keyValuePairs, m_sourceDomainInfo.m_strUrl);
+                string errorStringGen = objCWebHook.RetrieveContent(m_sourceDomainInfo.DomainName, m_sourceDomainInfo.ClientID, m_sourceDomainInfo.SecretKey, "Audit.General", ref keyValuePairs, m_sourceDomainInfo.ApiHost);
 
                 // Identical error texts from the three feeds are merged, so a shared failure such
                 // as a rejected token is reported once.

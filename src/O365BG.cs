@@ -173,20 +173,20 @@ namespace O365Audit
 
                                 // Stays empty for a component not listed here, so the registry
                                 // value name becomes just "AG_COMM".
-                                string strLogFile = "";
+                                string strValueNameSuffix = "";
                                 switch (CLS.ComponentName)
                                 {
                                     case LicensedComponent.AzureAD:
-                                        strLogFile = "_AD";
+                                        strValueNameSuffix = "_AD";
                                         break;
                                     case LicensedComponent.OneDrive:
-                                        strLogFile = "_OD";
+                                        strValueNameSuffix = "_OD";
                                         break;
                                     case LicensedComponent.Skype:
-                                        strLogFile = "_SKYPE";
+                                        strValueNameSuffix = "_SKYPE";
                                         break;
                                     case LicensedComponent.Teams:
-                                        strLogFile = "_TEAMS";
+                                        strValueNameSuffix = "_TEAMS";
                                         break;
                                 }
 
@@ -197,19 +197,19 @@ namespace O365Audit
                                     case LicenseStatus.EnabledUsersExceedLicCount:
                                         string strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                         strReasonForNotAuditingLicenseValid += ".Reason : Not tracking changes as number of enabled users has exceeded the number of licensed users. Please contact sales@vendor.example";
-                                        m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
+                                        m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strValueNameSuffix, strReasonForNotAuditingLicenseValid);
                                         break;
 
                                     case LicenseStatus.LicenseExpired:
                                         strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                         strReasonForNotAuditingLicenseValid += ".Reason : License Expired. Please contact sales@vendor.example";
-                                        m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
+                                        m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strValueNameSuffix, strReasonForNotAuditingLicenseValid);
                                         break;
 
                                     case LicenseStatus.NoLicenseFound:
                                         strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                         strReasonForNotAuditingLicenseValid += ".Reason : No License Found. Please contact sales@vendor.example";
-                                        m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
+                                        m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strValueNameSuffix, strReasonForNotAuditingLicenseValid);
                                         break;
 
                                     case LicenseStatus.SupportExpired:
@@ -258,41 +258,41 @@ namespace O365Audit
                                 // GetParent on a path with a trailing backslash returns that
                                 // folder itself, and .Parent goes one level up. For example,
                                 // C:\App\bin\ gives C:\App, then C:\App\<domain>(Office 365).
-                                string OnlineDomain = (Directory.GetParent(CurDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? CurDir : CurDir + Path.DirectorySeparatorChar).Parent).FullName
+                                string TenantFolder = (Directory.GetParent(CurDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? CurDir : CurDir + Path.DirectorySeparatorChar).Parent).FullName
                                     + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(Office 365)";
 
-                                if (Directory.Exists(OnlineDomain))
+                                if (Directory.Exists(TenantFolder))
                                 {
                                     // A domain without its "<domain>(Office 365).dat" file in the
                                     // tenant folder is silently left out of this pass.
-                                    if (File.Exists(OnlineDomain + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(Office 365).dat"))
+                                    if (File.Exists(TenantFolder + Path.DirectorySeparatorChar + Common.AlterUrlToFileName(strDomain) + "(Office 365).dat"))
                                     {
-                                        // CMT is taken before the flags are cleared, so the
-                                        // HasFlag checks below read the configured components, not
-                                        // the partly stripped value.
-                                        ComponentToAudit CMT = domainInfoToEnqueue.ComponentsToAudit;
+                                        // ConfiguredComponents is taken before the flags are
+                                        // cleared, so the HasFlag checks below read the configured
+                                        // components, not the partly stripped value.
+                                        ComponentToAudit ConfiguredComponents = domainInfoToEnqueue.ComponentsToAudit;
 
                                         // Configured components that are not validly licensed are
                                         // removed, so the audit thread only works on licensed
                                         // ones.
                                         if (!blOD)
                                         {
-                                            if (CMT.HasFlag(ComponentToAudit.OneDrive))
+                                            if (ConfiguredComponents.HasFlag(ComponentToAudit.OneDrive))
                                                 domainInfoToEnqueue.ComponentsToAudit &= ~ComponentToAudit.OneDrive;
                                         }
                                         if (!blAD)
                                         {
-                                            if (CMT.HasFlag(ComponentToAudit.AzureAD))
+                                            if (ConfiguredComponents.HasFlag(ComponentToAudit.AzureAD))
                                                 domainInfoToEnqueue.ComponentsToAudit &= ~ComponentToAudit.AzureAD;
                                         }
                                         if (!blSkype)
                                         {
-                                            if (CMT.HasFlag(ComponentToAudit.Skype))
+                                            if (ConfiguredComponents.HasFlag(ComponentToAudit.Skype))
                                                 domainInfoToEnqueue.ComponentsToAudit &= ~ComponentToAudit.Skype;
                                         }
                                         if (!blTeams)
                                         {
-                                            if (CMT.HasFlag(ComponentToAudit.Teams))
+                                            if (ConfiguredComponents.HasFlag(ComponentToAudit.Teams))
                                                 domainInfoToEnqueue.ComponentsToAudit &= ~ComponentToAudit.Teams;
                                         }
 
@@ -317,37 +317,37 @@ namespace O365Audit
                                 {
                                     // Each component gets its own suffix, as in the switch above;
                                     // any other component stays under "_OD".
-                                    string strLogFile = (CLS.ComponentName == LicensedComponent.AzureAD) ? "_AD" : (CLS.ComponentName == LicensedComponent.Skype) ? "_SKYPE" : (CLS.ComponentName == LicensedComponent.Teams) ? "_TEAMS" : "_OD";
+                                    string strValueNameSuffix = (CLS.ComponentName == LicensedComponent.AzureAD) ? "_AD" : (CLS.ComponentName == LicensedComponent.Skype) ? "_SKYPE" : (CLS.ComponentName == LicensedComponent.Teams) ? "_TEAMS" : "_OD";
                                     switch (CLS.ReasonForInvalid)
                                     {
                                         case LicenseStatus.EnabledUsersExceedLicCount:
                                             string strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                             strReasonForNotAuditingLicenseValid += ".Reason : Not tracking changes as number of enabled users has exceeded the number of licensed users. Please contact sales@vendor.example";
-                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
+                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strValueNameSuffix, strReasonForNotAuditingLicenseValid);
                                             break;
 
                                         case LicenseStatus.LicenseExpired:
                                             strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                             strReasonForNotAuditingLicenseValid += ".Reason : License Expired. Please contact sales@vendor.example";
-                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
+                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strValueNameSuffix, strReasonForNotAuditingLicenseValid);
                                             break;
 
                                         case LicenseStatus.NoLicenseFound:
                                             strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                             strReasonForNotAuditingLicenseValid += ".Reason : No License Found. Please contact sales@vendor.example";
-                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
+                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strValueNameSuffix, strReasonForNotAuditingLicenseValid);
                                             break;
 
                                         case LicenseStatus.SupportExpired:
                                             strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                             strReasonForNotAuditingLicenseValid += ".Reason : Support has Expired. Please contact sales@vendor.example";
-                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
+                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strValueNameSuffix, strReasonForNotAuditingLicenseValid);
                                             break;
 
                                         case LicenseStatus.TrialExpired:
                                             strReasonForNotAuditingLicenseValid = "Connection failed on : " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " " + DateTime.Now.ToLongTimeString();
                                             strReasonForNotAuditingLicenseValid += ".Reason : Trial has Expired. Please contact sales@vendor.example";
-                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strLogFile, strReasonForNotAuditingLicenseValid);
+                                            m_errorAndLog.WriteLogToRegistry("AG_COMM", strDomain, "AG_COMM" + strValueNameSuffix, strReasonForNotAuditingLicenseValid);
                                             break;
                                     }
                                 }

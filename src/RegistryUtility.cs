@@ -708,18 +708,18 @@ namespace O365Audit
                         subKeyList = subKey2.GetValueNames();
                         // The Enterprise endpoint is the default when SubscriptionType is missing
                         // or has an unrecognized value.
-                        sourceDomain.m_strUrl = "manage.office.com";
+                        sourceDomain.ApiHost = "manage.office.com";
                         if ( subKeyList.Contains("SubscriptionType"))
                         {
                             var type = subKey2.GetValue("SubscriptionType").ToString().Trim();
                             if (type == "Enterprise plan")
-                                sourceDomain.m_strUrl = "manage.office.com";
+                                sourceDomain.ApiHost = "manage.office.com";
                             if (type == "GCC government plan")
-                                sourceDomain.m_strUrl = "manage-gcc.office.com";
+                                sourceDomain.ApiHost = "manage-gcc.office.com";
                             if (type == "GCC High government plan")
-                                sourceDomain.m_strUrl = "manage.office365.us";
+                                sourceDomain.ApiHost = "manage.office365.us";
                             if (type == "DoD government plan")
-                                sourceDomain.m_strUrl = "manage.protection.apps.mil";
+                                sourceDomain.ApiHost = "manage.protection.apps.mil";
 
                         }
 

@@ -39,7 +39,7 @@ namespace O365Audit
 
         public string UserName { get; set; }
         public string Password { get; set; }
-        public string m_strUrl { get; set; }
+        public string ApiHost { get; set; }
         public string Modern_DomainName { get; set; }
         public string ClientID { get; set; }
         public string SecretKey { get; set; }

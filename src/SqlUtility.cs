@@ -451,7 +451,7 @@ namespace O365Audit
             {
                 if (auditData.AuditData.Count > 0)
                 {
-                    string strTest = string.Empty;
+                    string strDumpContent = string.Empty;
 
                     // The counter runs down so the last element can be told apart and gets no
                     // trailing comma. For example, with 3 items the counts seen are 2, 1 and 0,
@@ -464,11 +464,11 @@ namespace O365Audit
 
                         if (count == 0)
                         {
-                            strTest += str + Common.JsonDivider;
+                            strDumpContent += str + Common.JsonDivider;
                         }
                         else
                         {
-                            strTest += str + "," + Common.JsonDivider;
+                            strDumpContent += str + "," + Common.JsonDivider;
                         }
                     }
 
@@ -483,7 +483,7 @@ namespace O365Audit
 
                     // Unicode here is UTF-16. File.ReadAllText in WriteXmlToSql detects it from
                     // the byte-order mark.
-                    System.IO.File.WriteAllText(strDumpFile, "[" + strTest + "]", Encoding.Unicode);
+                    System.IO.File.WriteAllText(strDumpFile, "[" + strDumpContent + "]", Encoding.Unicode);
 
                     // The same path is added to BackupDumpFilePath on every call. A repeated base
                     // name overwrites the earlier file and adds the path again.
@@ -1337,20 +1337,20 @@ namespace O365Audit
 
                             auditDataRaw.ItemType = "Service Principal";
 
-                            string strMUAG = auditDataRaw.UserId + " consent to application \"" + auditDataRaw.ObjectId + "\"";
+                            string strDetails = auditDataRaw.UserId + " consent to application \"" + auditDataRaw.ObjectId + "\"";
 
                             if (azureADData.ExtendedProperties.Count > 0)
                             {
-                                strMUAG = strMUAG + " with following details " + Environment.NewLine;
+                                strDetails = strDetails + " with following details " + Environment.NewLine;
 
                                 foreach (ExtendedProperty objExtendedProperty in azureADData.ExtendedProperties)
                                 {
                                     // Consent values have their "[] => [[" prefix and "]]" suffix
                                     // removed for display.
-                                    strMUAG = strMUAG + "\t\t\t" + objExtendedProperty.Name + " : " + objExtendedProperty.Value.Replace("[] => [[", "").Replace("]]", "") + Environment.NewLine;
+                                    strDetails = strDetails + "\t\t\t" + objExtendedProperty.Name + " : " + objExtendedProperty.Value.Replace("[] => [[", "").Replace("]]", "") + Environment.NewLine;
                                 }
                             }
-                            tuple = new Tuple<string, string, string>(auditDataRaw.Operation, "High", strMUAG);
+                            tuple = new Tuple<string, string, string>(auditDataRaw.Operation, "High", strDetails);
 
                             break;
                         }
@@ -1451,20 +1451,20 @@ namespace O365Audit
                                 auditDataRaw.ObjectId = spName;
                             }
 
-                            string strMUAG = "Added app role assignment to group";
+                            string strDetails = "Added app role assignment to group";
 
                             if (azureADData.ExtendedProperties.Count > 0)
                             {
-                                strMUAG = strMUAG + " with following details : " + Environment.NewLine;
+                                strDetails = strDetails + " with following details : " + Environment.NewLine;
 
                                 foreach (ExtendedProperty objExtendedProperty in azureADData.ExtendedProperties)
                                 {
-                                    strMUAG = strMUAG + "\t\t\t" + objExtendedProperty.Name + " :  " + objExtendedProperty.Value + Environment.NewLine;
+                                    strDetails = strDetails + "\t\t\t" + objExtendedProperty.Name + " :  " + objExtendedProperty.Value + Environment.NewLine;
                                 }
                             }
                             // azureADData is the same object as auditDataRaw, so Item1 is the
                             // rewritten operation name.
-                            tuple = new Tuple<string, string, string>(azureADData.Operation, "High", strMUAG);
+                            tuple = new Tuple<string, string, string>(azureADData.Operation, "High", strDetails);
 
                             break;
                         }
@@ -1487,18 +1487,18 @@ namespace O365Audit
                                 auditDataRaw.ObjectId = spName;
                             }
 
-                            string strMUAG = "Added app role assignment to service principal";
+                            string strDetails = "Added app role assignment to service principal";
 
                             if (azureADData.ExtendedProperties.Count > 0)
                             {
-                                strMUAG = strMUAG + " with following details : " + Environment.NewLine;
+                                strDetails = strDetails + " with following details : " + Environment.NewLine;
 
                                 foreach (ExtendedProperty objExtendedProperty in azureADData.ExtendedProperties)
                                 {
-                                    strMUAG = strMUAG + "\t\t\t" + objExtendedProperty.Name + " :  " + objExtendedProperty.Value + Environment.NewLine;
+                                    strDetails = strDetails + "\t\t\t" + objExtendedProperty.Name + " :  " + objExtendedProperty.Value + Environment.NewLine;
                                 }
                             }
-                            tuple = new Tuple<string, string, string>(azureADData.Operation, "High", strMUAG);
+                            tuple = new Tuple<string, string, string>(azureADData.Operation, "High", strDetails);
 
                             break;
                         }
@@ -1616,23 +1616,23 @@ namespace O365Audit
 
                             string strPolId = groupid.ID;
 
-                            string strMUAG = azureADData.UserId + " added policy \"" + strPolId + "\"";
+                            string strDetails = azureADData.UserId + " added policy \"" + strPolId + "\"";
 
                             auditDataRaw.ObjectId = strPolId;
 
                             if (azureADData.ExtendedProperties.Count > 0)
                             {
-                                strMUAG = strMUAG + " with following details : " + Environment.NewLine;
+                                strDetails = strDetails + " with following details : " + Environment.NewLine;
 
                                 foreach (ExtendedProperty objExtendedProperty in azureADData.ExtendedProperties)
                                 {
                                     if (objExtendedProperty.Name != "Included Updated Properties")
                                     {
-                                        strMUAG = strMUAG + "\t\t\t" + objExtendedProperty.Name + " : " + objExtendedProperty.Value + Environment.NewLine;
+                                        strDetails = strDetails + "\t\t\t" + objExtendedProperty.Name + " : " + objExtendedProperty.Value + Environment.NewLine;
                                     }
                                 }
                             }
-                            tuple = new Tuple<string, string, string>(auditDataRaw.Operation, "High", strMUAG);
+                            tuple = new Tuple<string, string, string>(auditDataRaw.Operation, "High", strDetails);
 
                             break;
                         }
@@ -1711,20 +1711,20 @@ namespace O365Audit
 
                             auditDataRaw.ItemType = "Service Principal";
 
-                            string strMUAG = "Add app role assignment grant to user";
+                            string strDetails = "Add app role assignment grant to user";
 
                             if (azureADData.ExtendedProperties.Count > 0)
                             {
-                                strMUAG = strMUAG + " with following details : " + Environment.NewLine;
+                                strDetails = strDetails + " with following details : " + Environment.NewLine;
 
                                 foreach (ExtendedProperty objExtendedProperty in azureADData.ExtendedProperties)
                                 {
-                                    strMUAG = strMUAG + "\t\t\t" + objExtendedProperty.Name + " : " + objExtendedProperty.Value + Environment.NewLine;
+                                    strDetails = strDetails + "\t\t\t" + objExtendedProperty.Name + " : " + objExtendedProperty.Value + Environment.NewLine;
                                 }
                             }
                             // The operation name is a fixed literal, and auditDataRaw.Operation
                             // keeps its raw value.
-                            tuple = new Tuple<string, string, string>("Add app role assignment grant to user", "High", strMUAG);
+                            tuple = new Tuple<string, string, string>("Add app role assignment grant to user", "High", strDetails);
                             break;
                         }
                     case "Add application":

@@ -39,7 +39,7 @@ namespace O365Audit.Tests
         private List<AuditFinishEventArgs> Audit(Action<SourceDomainInfo> change = null)
         {
             SourceDomainInfo info = m_tenant.DomainInfo(m_log);
-            info.m_strUrl = "localhost:" + m_api.Port;
+            info.ApiHost = "localhost:" + m_api.Port;
             change?.Invoke(info);
             var events = new List<AuditFinishEventArgs>();
             var auditSite = new AuditSite(info, m_log);

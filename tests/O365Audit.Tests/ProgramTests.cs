@@ -114,7 +114,7 @@ namespace O365Audit.Tests
                 Func<TestTenant, string> audit = t =>
                 {
                     SourceDomainInfo info = t.DomainInfo(m_log);
-                    info.m_strUrl = "localhost:" + api.Port;
+                    info.ApiHost = "localhost:" + api.Port;
                     AuditSite auditSite = new AuditSite(info, new ErrorAndLog(DateTime.Now, true));
                     auditSite.SourceDomainInfo.StartDate = RegistryUtility.GetStartDate(info.DomainName, m_log);
                     auditSite.SourceDomainInfo.EndDate = RegistryUtility.GetEndDate(info.DomainName, m_log);

@@ -36,14 +36,14 @@ namespace O365Audit.Tests
                 SourceDomainInfo info = tenant.DomainInfo(m_log);
                 Assert.Equal("client-id", info.ClientID);
                 Assert.Equal("secret", info.SecretKey);
-                Assert.Equal("manage.office.com", info.m_strUrl);
+                Assert.Equal("manage.office.com", info.ApiHost);
                 Assert.Equal(ComponentToAudit.AzureAD | ComponentToAudit.Teams, info.ComponentsToAudit);
                 var bld = new System.Data.SqlClient.SqlConnectionStringBuilder(info.SqlConnectionString);
                 Assert.Equal("127.0.0.1,1500", bld.DataSource);
                 Assert.Equal("Db1", bld.InitialCatalog);
                 Assert.Equal("pass'word", bld.Password);
                 tenant.Write("Globaladmininfo", "SubscriptionType", "DoD government plan");
-                Assert.Equal("manage.protection.apps.mil", tenant.DomainInfo(m_log).m_strUrl);
+                Assert.Equal("manage.protection.apps.mil", tenant.DomainInfo(m_log).ApiHost);
             }
         }
 
