@@ -8,7 +8,7 @@ using Xunit;
 namespace O365Audit.Tests
 {
     /// <summary>
-    /// J3 through AuditSite, against the API stand-in and the sign-in stand-in.
+    /// Auditing one tenant through AuditSite, against the API stand-in and the sign-in stand-in.
     /// </summary>
     public class AuditSiteTests : IDisposable
     {

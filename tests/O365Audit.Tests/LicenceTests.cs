@@ -8,8 +8,8 @@ using Xunit;
 namespace O365Audit.Tests
 {
     /// <summary>
-    /// J2's refusal reasons and J9. Only refusal texts are written, never a value that makes a
-    /// component licensed.
+    /// The licence refusal reasons and the support-expiry check. Only refusal texts are written,
+    /// never a value that makes a component licensed.
     /// </summary>
     public class LicenceTests : IDisposable
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace O365Audit.Tests
 {
     /// <summary>
-    /// J10: the XML error log, the tenant's activity log and the licence error log.
+    /// The XML error log, the tenant's activity log and the licence error log.
     /// </summary>
     public class LogTests
     {

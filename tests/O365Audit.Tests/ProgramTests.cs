@@ -27,7 +27,8 @@ namespace O365Audit.Tests
     }
 
     /// <summary>
-    /// J1, J2, J6 and J8 through the built program under Xvfb.
+    /// Start, tenant queuing, failed-dump retry and the user count through the built program
+    /// under Xvfb.
     /// </summary>
     public class ProgramStartTests
     {
@@ -92,7 +93,7 @@ namespace O365Audit.Tests
     }
 
     /// <summary>
-    /// J3 to J5 joined by the program's own form.
+    /// Audit, dump and load joined by the program's own form.
     /// </summary>
     public class ProgramTests
     {

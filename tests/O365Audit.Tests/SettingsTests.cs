@@ -6,7 +6,7 @@ using Xunit;
 namespace O365Audit.Tests
 {
     /// <summary>
-    /// J11: the settings readers against Mono's registry.
+    /// The settings readers against Mono's registry.
     /// </summary>
     public class SettingsTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace O365Audit.Tests
 {
     /// <summary>
-    /// J5 and J7 through SqlUtility, against the SQL Server stand-in.
+    /// Loading dumps and purging old rows through SqlUtility, against the SQL Server stand-in.
     /// </summary>
     public class SqlUtilityTests : IDisposable
     {
