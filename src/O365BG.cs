@@ -424,22 +424,19 @@ namespace O365Audit
                                 // quick completion would be missed and its slot never freed.
                                 auditSite.AuditComplete += new AuditSite.AuditCompleteHandler(AuditSite_SiteAuditingComplete);
                                 // The domain is marked as under audit before its thread starts.
-                                // This keeps QueueTenants from queuing it again.
+                                // This keeps QueueTenants from queuing it again. The counter goes
+                                // up on this loop's thread and down in the completion handler,
+                                // which runs on whichever thread raises AuditComplete; both change
+                                // under one lock, as they do there.
                                 lock (m_strTenantsUnderAudit)
                                 {
                                     m_strTenantsUnderAudit.Value.Add(domainInfo.DomainName);
+                                    m_nThreadRunningCount += 1;
                                 }
 
                                 m_errorAndLog.WriteErrorLogs(domainInfo.DomainName, "Starting Auditing Thread for respective component.");
 
                                 Thread thrToAuditO365 = new Thread(new ThreadStart(auditSite.AuditOffice365));
-                                // The counter goes up on this loop's thread and down in the
-                                // completion handler. The handler runs on whichever thread raises
-                                // AuditComplete.
-                                lock (m_strTenantsUnderAudit)
-                                {
-                                    m_nThreadRunningCount += 1;
-                                }
                                 thrToAuditO365.Start();
                             }
                             domainInfo = null;
